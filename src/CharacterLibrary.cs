@@ -32,6 +32,15 @@ public class CharacterLibrary : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The folder character bundles are downloaded to and loaded from.
+	/// </summary>
+	static public string DataPath {
+		get {
+			return Application.persistentDataPath;
+		}
+	}
+
 	static public List<Character> CharacterList {
 		get {
 			return Instance.characterList;

@@ -59,9 +59,10 @@ public class CharacterLoader : MonoBehaviour
     // an IEnumerator that in-turn can call any handler method
     public IEnumerator LoadCharacter(string characterName, Action<object> onFinished)
     {
-        // This string is used only in the error log; the actual load path comes from Path.Combine.
-        string path = CharacterLibrary.DataPath + characterName + ".unity3d";
-        WWW www = new WWW("file://" + System.IO.Path.Combine(CharacterLibrary.DataPath, characterName + ".unity3d"));
+        // The bundle is <display name without ' ', '\'' and '"'>.character_android, downloaded into
+        // DataPath; one not downloaded (the free first character) is read from the APK's assets.
+        string path = System.IO.Path.Combine(CharacterLibrary.DataPath, characterName.Replace(" ", string.Empty).Replace("'", string.Empty).Replace("\"", string.Empty) + ".character_android");
+        WWW www = new WWW(System.IO.File.Exists(path) ? "file://" + path : "jar:file://" + Application.dataPath + "!/assets/" + System.IO.Path.GetFileName(path));
         yield return www;
 
         // A load error is only logged; execution continues and relies on the bundle being null to

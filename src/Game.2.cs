@@ -271,6 +271,50 @@ public partial class Game : MonoBehaviour
 
     public void RestorePurchases()
     {
+        // Records again every product the store's inventory lists as bought, as a repeated
+        // purchase does. Coin packs are not asked for, so their coins are never given twice.
+        if (!billingSupported)
+        {
+            if (RestoreFailed != null)
+                RestoreFailed();
+            return;
+        }
+
+        string[] products = new string[] { "swchar", "swtoa", "swug", "swround1", "swround2", "swiii", "swiv", "swtl", "swrs", "swgodmode", "swspp", "swdouble" };
+
+        Action<string> queryFailed = null;
+        Action<List<GooglePurchase>, List<GoogleSkuInfo>> querySucceeded = null;
+        queryFailed = error =>
+        {
+            Debug.Log("Restore queryFailed: " + error);
+            GoogleIABManager.queryInventoryFailedEvent -= queryFailed;
+            GoogleIABManager.queryInventorySucceededEvent -= querySucceeded;
+
+            if (RestoreFailed != null)
+                RestoreFailed();
+        };
+        querySucceeded = (purchases, skus) =>
+        {
+            GoogleIABManager.queryInventoryFailedEvent -= queryFailed;
+            GoogleIABManager.queryInventorySucceededEvent -= querySucceeded;
+
+            foreach (GooglePurchase purchase in purchases)
+            {
+                if (products.Contains(purchase.productId))
+                {
+                    Debug.Log("Restoring purchase: " + purchase.productId);
+                    StorePurchaseRecord(purchase.productId);
+                }
+            }
+
+            if (RestoreSuccess != null)
+                RestoreSuccess();
+        };
+
+        //Listeners first, so an answer cannot arrive before them
+        GoogleIABManager.queryInventoryFailedEvent += queryFailed;
+        GoogleIABManager.queryInventorySucceededEvent += querySucceeded;
+        GoogleIAB.queryInventory(products);
     }
 
     public void BuyProduct(string purchaseID)

@@ -71,7 +71,7 @@ public partial class Game : MonoBehaviour {
 
 		// Only indices that CorrectLevelIndex leaves unchanged get a prompt. Any other index does
 		// nothing.
-		if (index == this.CorrectLevelIndex(index))
+		if (index == CorrectLevelIndex(index))
 		{
 			// Works out which level must already be beaten: one back for group 3, two back (Battle
 			// 2 of the prior song) otherwise. It is based on the selected level, not on index.

@@ -816,6 +816,36 @@ public partial class Game : MonoBehaviour {
 	}
 
 	IEnumerator DoConfirmDownloadLevelFiles() {
-		yield break;
+		// Fetches the selected level's level, audio and atlas bundles, then the round's floors. The
+		// battle starts only if everything is there afterwards, so a failed download cannot loop
+		// back into another one.
+		string levelExtension = ".levelBundle_android";
+		string audioExtension = ".audioBundle_android";
+		string atlasExtension = ".atlasBundle_android";
+		if(Application.internetReachability == NetworkReachability.NotReachable || !InternetVerifier.Instance.isNetVerified()) {
+			ShowSimpleDialog("You must have an internet connection to download content.");
+			yield break;
+		}
+
+		Level level = Levels[SelectedLevel];
+		string audioName = SongLibrary.Instance.GetFilename(level.SongID);
+		List<string> missingFiles = new List<string>();
+		if(!BundleManager.Instance.BundleOK(level.LevelName, levelExtension))
+			missingFiles.Add(level.LevelName + levelExtension);
+		if(!BundleManager.Instance.BundleOK(audioName, audioExtension))
+			missingFiles.Add(audioName + audioExtension);
+		if(!BundleManager.Instance.BundleOK(level.AtlasFilename, atlasExtension))
+			missingFiles.Add(level.AtlasFilename + atlasExtension);
+
+		yield return StartCoroutine(DoDownloadBundles(missingFiles));
+		yield return StartCoroutine(DoDownloadFloors());
+		downloadPopup.SetActive(false);
+
+		if(BundleManager.Instance.BundleOK(level.LevelName, levelExtension) && BundleManager.Instance.BundleOK(audioName, audioExtension) && (level.groupID == 0 || HasThisLevelsFloors())) {
+			TryBeginLevel();
+		}
+		else {
+			ShowSimpleDialog("Download failed on one or more required files. Please try downloading again.");
+		}
 	}
 }

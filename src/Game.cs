@@ -64,9 +64,6 @@ public partial class Game : MonoBehaviour
 	public static GamePlay gp;
 	
 	[SerializeField]
-	private CharacterLibrary characters;
-	
-	[SerializeField]
 	private GameObject FBDIALOG;
 	
 	private bool showDots;
@@ -693,7 +690,7 @@ public partial class Game : MonoBehaviour
 	[SerializeField] GameObject characterUnlockAll;
 
 	[SerializeField] UI2DSprite[] characterPreviewImage;
-	[SerializeField] UILabel characterNameLabel, characterBioLabel, characterStatsLabel;
+	[SerializeField] UILabel characterNameLabel, characterBioLabel;
 
 	[SerializeField] UITexture fastBulletDisplay, shieldDisplay, extraLifeDisplay;
 	[SerializeField] UI2DSprite fastBulletDisplay_Menu, shieldDisplay_Menu;

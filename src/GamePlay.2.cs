@@ -632,7 +632,7 @@ public partial class GamePlay : MonoBehaviour {
 		// The named stops only affect coroutines started by string name; DoLoad starts again
 		// afterwards with the restart flag set.
 		StopCoroutine("SetTime");
-		StopCoroutine("WaitforEndTime");
+		StopCoroutine("WaitForEndTime");
 		StopCoroutine("PlaySongAndEvents");
 		StopCoroutine("ManageActionEvents");
 		StopCoroutine("DoLoad");

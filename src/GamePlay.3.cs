@@ -458,7 +458,7 @@ public partial class GamePlay : MonoBehaviour
 		RestartLevel(true);
 	}
 
-    private IEnumerator ShowGameplayTutorialVideo(int scoreAtRestart)
+    internal IEnumerator ShowGameplayTutorialVideo(int scoreAtRestart)
 	{
 		yield return new WaitForSeconds(0.25f);
 
@@ -489,7 +489,7 @@ public partial class GamePlay : MonoBehaviour
 		}
 	}
 
-	private bool ShouldShowTutorial()
+	internal bool ShouldShowTutorial()
 	{
 		bool result = true;
 		int count = 0;

@@ -406,7 +406,7 @@ public partial class GamePlay : MonoBehaviour
         }
         else if (type == ActionEvent.EventType.EndTime)
         {
-            StartCoroutine(WaitforEndTime(Convert.ToSingle(val)));
+            StartCoroutine(WaitForEndTime(Convert.ToSingle(val)));
         }
         else if (type == ActionEvent.EventType.SetCheckpoint)
         {

@@ -78,7 +78,7 @@ public partial class GamePlay : MonoBehaviour {
 		}
 	}
 	
-	[SerializeField] private GameObject shieldObject
+	private GameObject shieldObject
 	{
 		get{
 			// The shield is instantiated only while a character exists, and only once. It is
@@ -94,7 +94,7 @@ public partial class GamePlay : MonoBehaviour {
 		}
 	}
 	
-	[SerializeField] private GameObject hyperBlastObject
+	private GameObject hyperBlastObject
 	{
 		get{
 			if(characterObject != null && hyperBlastObj == null){
