@@ -21,7 +21,7 @@ public class HostOptions
 
 public static class Host
 {
-    static readonly string[] Usage = { "commands: wait <seconds> | send <object> <method> [argument] | touch <x> <y> | key <name> | screen | quit" };
+    static readonly string[] Usage = { "commands: wait <seconds> | send <object> <method> [argument] | touch <x> <y> | key <name> | pause | resume | screen | quit" };
 
     public static int Main(string[] args)
     {
@@ -108,6 +108,11 @@ public static class Host
                 break;
             case "key" when words.Length == 2 && Enum.TryParse(words[1], true, out KeyCode key):
                 Input.PressKey(key);
+                Player.Frame();
+                break;
+            case "pause":
+            case "resume":
+                Player.Pause(words[0] == "pause");
                 Player.Frame();
                 break;
             case "screen":

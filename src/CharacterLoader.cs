@@ -233,7 +233,7 @@ public class CharacterLoader : MonoBehaviour
             // inject character name into animation data
             data.CharacterName = (string)returnData["CharacterName"];
             // send loaded data to the onFinished delegate as a CharacterAnimationData
-            onFinished(data);
+            if (onFinished != null) onFinished(data);
         }
         else
         {

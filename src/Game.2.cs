@@ -651,6 +651,7 @@ public partial class Game : MonoBehaviour
         }
         else if (productIdentifier.ToUpper () == "SWIII")
         {
+            HasRound3IAP = true;
             UnlockExtreme();
             Coins += 100;
         }

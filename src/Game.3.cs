@@ -148,8 +148,8 @@ public partial class Game : MonoBehaviour
 
     /// <summary>
     /// Stored with DateTime.ToString and read back with DateTime.Parse, both culture-sensitive, and
-    /// with no kind marker. When nothing is stored, the local DateTime.Now is returned, so the
-    /// first comparison against UtcNow depends on the device's UTC offset.
+    /// with no kind marker. When nothing is stored, the offer is available: the earliest date is
+    /// returned.
     /// </summary>
     public static DateTime StoreCoin50_NextAvailableDate_UTC_ServerTime
     {
@@ -160,7 +160,7 @@ public partial class Game : MonoBehaviour
             {
                 return DateTime.Parse(storedDate);
             }
-            return DateTime.Now;
+            return DateTime.MinValue;
         }
         set
         {

@@ -476,6 +476,7 @@ public partial class Game : MonoBehaviour
         }
         else
         {
+            CloseConfirmationDialog();
             Instance.ShowSimpleDialog("You must be connected to the internet to unlock this content.");
         }
     }

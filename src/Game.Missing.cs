@@ -68,6 +68,13 @@ public partial class Game : MonoBehaviour
 			// Unscaled, like the check in ManageDialogStack, so the gap also runs out while
 			// timeScale is 0.
 			lastDialogClosedTime = Time.realtimeSinceStartup;
+			// A "no" to Begin's first-run explicit-lyrics offer still moves on (the "yes" clears
+			// the flag before it closes the dialog).
+			if(GoToLevelSelectPageAfterExplicitPopup)
+			{
+				GoToLevelSelectPageAfterExplicitPopup = false;
+				sc.ChangeSceneByName("Level Select");
+			}
 		}
 		ConfirmationDialog.SetActive(false);
 		ConfirmationDialogOverlay.SetActive(false);

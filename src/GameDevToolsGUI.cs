@@ -47,6 +47,9 @@ public class GameDevToolsGUI : MonoBehaviour
 				continue;
 			
 			ParameterInfo[] methParams = method.GetParameters();
+			// A click invokes the tool with no arguments, so a tool that takes some gets no button.
+			if (methParams.Length > 0)
+				continue;
 			
 			GameObject newButton = NGUITools.AddChild(devParent, buttonPrefab);
 			
@@ -60,8 +63,7 @@ public class GameDevToolsGUI : MonoBehaviour
 				delegate() { 
 					string funcName = btn.transform.parent.gameObject.name;
 					
-					// Static methods are invoked with no target; all of them take no arguments, so
-					// a tool with parameters fails when clicked.
+					// Static methods are invoked with no target and no arguments.
 					if (method.IsStatic)
 					{
 						typeof(GameDevTools).GetMethod(funcName).Invoke(null, null);

@@ -47,7 +47,7 @@ public class StoreController : MonoBehaviour {
 	[SerializeField]
 	private GameObject					kenModeStoreOption = null;
 
-	private string 						sceneOnFinish = "LevelSelect";
+	private string 						sceneOnFinish = "Level Select";
 	#endregion
 
 	// Use this for initialization
@@ -85,7 +85,7 @@ public class StoreController : MonoBehaviour {
 	private void HandlePurchaseStarted(string displayText, string onFinishSceneName)
 	{
 		status.text = displayText;
-		// This replaces the "LevelSelect" default for every later Finished call, including the
+		// This replaces the "Level Select" default for every later Finished call, including the
 		// restore and cancel paths.
 		sceneOnFinish = onFinishSceneName;
 		connectingScreenOverlay.SetActive(true);

@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using Prime31;
 using UnityEngine;
 using Xunit;
 
@@ -29,6 +33,25 @@ public sealed class GameRun : IDisposable
         seed?.Invoke();
         Player.Log = Log;
         Host.Start(new HostOptions { DataDir = DataDir, Offline = offline });
+        ForgetEarlierRuns();
+    }
+
+    /// <summary>
+    /// Game statics start as in a new process: no queued dialog or pending offer, no daily-win flag, no play count,
+    /// signed out of Twitter, and static events no longer call the (destroyed) objects of earlier runs.
+    /// </summary>
+    static void ForgetEarlierRuns()
+    {
+        const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+        ((IList)typeof(Game).GetField("dialogStack", statics).GetValue(null)).Clear();
+        typeof(Game).GetField("lastDialogClosedTime", statics).SetValue(null, 0f);
+        Game.GoToLevelSelectPageAfterExplicitPopup = false;
+        Game.shouldRecieveDailyWinReward = false;
+        GamePlay.ConsecutiveLevelPlayCount = 0;
+        TwitterAndroid.logout();
+        foreach (FieldInfo f in typeof(Game).Assembly.GetTypes().Concat(typeof(Player).Assembly.GetTypes()).Where(t => !t.ContainsGenericParameters).SelectMany(t => t.GetFields(statics)))
+            if (f.GetValue(null) is Delegate d)
+                f.SetValue(null, d.GetInvocationList().Where(h => !(h.Target is UnityEngine.Object o) || o).Aggregate((Delegate)null, Delegate.Combine));
     }
 
     /// <summary>Runs host command lines and returns what the game printed meanwhile.</summary>

@@ -71,19 +71,7 @@ namespace ChartboostSDK
             });
         }
 
-        // Runs answer on the frame loop's Tick once the given unscaled time has passed (0 = the next Tick).
-        static void After(float seconds, Action answer)
-        {
-            float waited = 0f;
-            Action tick = null;
-            tick = () =>
-            {
-                waited += Time.unscaledDeltaTime;
-                if (waited + 0.0001f < seconds) return;
-                Player.Tick -= tick;
-                answer();
-            };
-            Player.Tick += tick;
-        }
+        // Answers arrive later on the frame loop, as the Prime31 stand-ins' do.
+        static void After(float seconds, Action answer) { Prime31.Later.Run(seconds, answer); }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in helper for the Prime31 plug-ins' native side: answers arrive later, counted in frames of game time.
+// Stand-in helper for the native side of the Prime31 (and Chartboost) plug-ins: answers arrive later, counted in frames of game time.
 using System;
 using UnityEngine;
 
