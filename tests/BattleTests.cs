@@ -4,6 +4,7 @@ using System.Reflection;
 using Prime31;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 /// <summary>Jobs 7.1-7.14 (playing a battle) and 9.1-9.4 (pause, restart, return), then the rules they rest on.</summary>
 public class BattleTests
@@ -38,10 +39,6 @@ public class BattleTests
         for (int i = 0; i < 3600 && GamePlay.GameInProgress; i++) Player.Frame();
     }
 
-    static T Field<T>(object o, string name)
-    {
-        return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-    }
 
     static Enemy[] ActiveEnemies() { return UnityEngine.Object.FindObjectsOfType(typeof(Enemy)).Cast<Enemy>().ToArray(); }
 

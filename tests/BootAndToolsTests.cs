@@ -5,15 +5,13 @@ using System.Reflection;
 using Prime31;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 /// <summary>Jobs 1.2-1.5 (switches, screens, downloads, pause/quit), 13 (notifications) and 15 (developer tools).</summary>
 public class BootAndToolsTests
 {
     // A click on a dev panel button (the panel must be open).
     static string Tool(GameRun run, string name) => run.Do($"send \"Dev Screen/Tools/{name}/(blank) child 0\" OnClick");
-
-    static T Field<T>(object owner, string name) =>
-        (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
 
     static string DialogText() => GameObject.Find("Dialogs/Confirmation Dialog/Dialog Text")?.GetComponent<UILabel>().text;
 

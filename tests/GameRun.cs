@@ -65,6 +65,10 @@ public sealed class GameRun : IDisposable
     /// <summary>Boots to the Title screen (the splash holds for 6 s after Init starts).</summary>
     public string Boot() { return Do("wait 10"); }
 
+    /// <summary>A field of the object (or a static field of the type), public or not.</summary>
+    public static T Field<T>(object owner, string name) =>
+        (T)(owner as Type ?? owner.GetType()).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner is Type ? null : owner);
+
     public void Dispose()
     {
         Player.Quit();

@@ -6,13 +6,11 @@ using System.Reflection;
 using Prime31;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 /// <summary>Jobs 8 (battle end), 10 (rewards), 11 (sharing), 12 (rating) and 14 (voice-overs).</summary>
 public class RewardTests
 {
-    static T Field<T>(object owner, string name) =>
-        (T)(owner as Type ?? owner.GetType()).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner is Type ? null : owner);
-
     static bool Shown(object owner, string field) => Field<GameObject>(owner, field).activeSelf;
 
     static GameRun Run(string name, Action seed = null, bool offline = false) => new GameRun("reward-" + name, offline, seed: seed);
