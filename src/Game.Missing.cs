@@ -288,20 +288,7 @@ public partial class Game : MonoBehaviour
 	/// </summary>
 	public static bool IsRoundCompleted(int groupID)
 	{
-		bool anyLevel = false;
-		for(int i = 0; i < Levels.Count; i++)
-		{
-			if(Levels[i].groupID != groupID)
-			{
-				continue;
-			}
-			anyLevel = true;
-			if(!DidBeatLevel(i))
-			{
-				return false;
-			}
-		}
-		return anyLevel;
+		return AreRoundBattlesBeaten(groupID, true);
 	}
 
 	/// <summary>
@@ -310,10 +297,15 @@ public partial class Game : MonoBehaviour
 	/// </summary>
 	public static bool IsRoundAlmostCompleted(int groupID)
 	{
+		return AreRoundBattlesBeaten(groupID, false);
+	}
+
+	static bool AreRoundBattlesBeaten(int groupID, bool withBattle3)
+	{
 		bool anyLevel = false;
 		for(int i = 0; i < Levels.Count; i++)
 		{
-			if(Levels[i].groupID != groupID || i - CorrectLevelIndex(i) == 2)
+			if(Levels[i].groupID != groupID || (!withBattle3 && i - CorrectLevelIndex(i) == 2))
 			{
 				continue;
 			}
