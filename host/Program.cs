@@ -16,7 +16,6 @@ public class HostOptions
     public string MediaDir;
     /// <summary>Delete DataDir before starting.</summary>
     public bool Fresh;
-    public string ScenePath = Path.Combine(AppContext.BaseDirectory, "Scene.json");
 }
 
 public static class Host
@@ -32,11 +31,10 @@ public static class Host
             {
                 case "--data" when i + 1 < args.Length: options.DataDir = args[++i]; break;
                 case "--media" when i + 1 < args.Length: options.MediaDir = args[++i]; break;
-                case "--scene" when i + 1 < args.Length: options.ScenePath = args[++i]; break;
                 case "--offline": options.Offline = true; break;
                 case "--fresh": options.Fresh = true; break;
                 default:
-                    Console.Error.WriteLine("usage: Host [--data DIR] [--offline] [--media DIR] [--fresh] [--scene Scene.json] < commands");
+                    Console.Error.WriteLine("usage: Host [--data DIR] [--offline] [--media DIR] [--fresh] < commands");
                     Console.Error.WriteLine(Usage[0]);
                     return 2;
             }
@@ -76,8 +74,9 @@ public static class Host
         NativeToolbox.MediaKit.MediaFolder = options.MediaDir == null ? null : Path.GetFullPath(options.MediaDir);
         Player.ServerUrl = null;
         if (!options.Offline) Player.ServerUrl = "http://127.0.0.1:" + Server.GameServer.Start(Path.Combine(AppContext.BaseDirectory, "www"));
-        Player.LoadScene(options.ScenePath);
-        screens = ScreenPaths(options.ScenePath);
+        string scenePath = Path.Combine(AppContext.BaseDirectory, "Scene.json");
+        Player.LoadScene(scenePath);
+        screens = ScreenPaths(scenePath);
     }
 
     public static void Stop()
