@@ -88,8 +88,8 @@ public partial class Game : MonoBehaviour
 
 	/// <summary>
 	/// A dialog without buttons cannot be closed by the player, so queuing another one dismisses
-	/// it, whether it is showing or still waiting. The queue is handled at once, so a dialog queued
-	/// while nothing shows opens this frame.
+	/// it, whether it is showing or still waiting. Update's ManageDialogStack opens the queued one,
+	/// so a CloseConfirmationDialog in the same frame leaves it queued.
 	/// </summary>
 	public void ShowQueuedDialog(CustomConfirmationDialog dialog)
 	{
@@ -99,7 +99,6 @@ public partial class Game : MonoBehaviour
 		}
 		dialogStack.RemoveAll(queued => !queued.showOkButton && !queued.showCancelButton);
 		dialogStack.Add(dialog);
-		ManageDialogStack();
 	}
 
 	/// <summary>

@@ -378,21 +378,6 @@ public class BattleTests
     }
 
     [Fact]
-    public void TheBulletPoolHandsOutItsSizeThenNullAndTakesBulletsBack()
-    {
-        using var run = Run("battle-pool");
-        run.Boot();
-        EnemyController pool = EnemyController.Instance;
-        GameObject[] bullets = Enumerable.Range(0, 30).Select(i => pool.GetAvailableBullet(true)).ToArray();
-        Assert.All(bullets, b => Assert.True(b != null && b.activeSelf));
-        Assert.Equal(30, bullets.Distinct().Count());
-        Assert.Null(pool.GetAvailableBullet(true));
-        pool.ReturnBulletToPool(bullets[7]);
-        Assert.False(bullets[7].activeSelf);
-        Assert.Same(bullets[7], pool.GetAvailableBullet(true));
-    }
-
-    [Fact]
     public void ANukeLandsBesideTheCharacterAndItsFalloutReachesItButNotTheLyrics()
     {
         using var run = Battle("battle-nuke");

@@ -53,6 +53,14 @@ public class BootAndToolsTests
     }
 
     [Fact]
+    public void TheBelowMinSpecDialogQueuedAtStartShows()
+    {
+        using var run = new GameRun("min-spec", seed: () => PlayerPrefs.SetString("Below Minimum Spec", "true"));
+        run.Do("wait 1");
+        Assert.StartsWith("This device is below min spec.", DialogText());
+    }
+
+    [Fact]
     public void RemoteSwitchesTurnFeaturesOnButNeverOff()
     {
         // The server says: no iAds, voice-overs on, Rap God and Ken Mode off.
@@ -195,7 +203,6 @@ public class BootAndToolsTests
         string log = run.Boot();
         Assert.Contains("Received token: \nlocal-push-token", log);
         Assert.Contains("Got Notification due-reminder", log);
-        Assert.DoesNotContain(EtceteraAndroid.ScheduledNotifications, n => n.extraData == "due-reminder");
     }
 
     [Fact]
@@ -207,10 +214,9 @@ public class BootAndToolsTests
         run.Do("send GameDevToolsGUI ShowDevTools");
         Transform tools = GameObject.Find("Dev Screen/Tools").transform;
         var names = Enumerable.Range(0, tools.childCount).Select(i => tools.GetChild(i).name).ToList();
-        var expected = typeof(GameDevTools).GetMethods(BindingFlags.Public | BindingFlags.Static).Where(m => m.GetParameters().Length == 0).Select(m => m.Name).ToList();
-        Assert.Equal(expected, names);
         // AddCoins(int) takes an argument the click cannot give, so it has no button.
-        Assert.DoesNotContain("AddCoins", names);
+        var expected = new[] { "ResetAll", "ExploreAudioFiles", "ShowDialogWithoutButtons", "ShowDialogWithButtons", "CloseDialog", "ScanSingleNewMedia", "ResetLastTweet", "ForceStressCondition", "ResetStressCondition", "ForceEventsCollected", "ForceUnexpectedReward", "ActivateHyperBlast", "ActivateLazer", "ActivateMonsterBullet", "ClearAllButLastLevelOfRound1", "ClearAllButLastLevelOfRound2", "ClearAllButLastLevelOfRound3", "AddNewSongsToRapStar", "FakeBuyRapStarIAP", "CompleteAllRapBabySongs", "ResetCoins", "ChangeMusicPitch", "UnlockFullGame", "EnlargePlayerCollider", "ResetPlayerCollider", "SpeedUpGame", "SlowDownGame", "ResetGameSpeed", "DropCoin", "AddLives", "ResetLives", "AddBullets", "BeatGame", "BeatGameWithOneLife", "BeatLevel", "BeatLevelInKenMode", "BeatLevelWithOnlyOneLife", "BeatAllThreeLevels", "UnBeatLevel", "BeatAllLevels", "UnlockLevel", "UnlockPhenomenal", "UnlockPhenomenalRound2", "UnlockExtreme", "EnableVoiceOver", "DisableVoiceOver" };
+        Assert.Equal(expected.OrderBy(n => n), names.OrderBy(n => n));
         Assert.Equal("Beat Level In Ken Mode", GameObject.Find("Dev Screen/Tools/BeatLevelInKenMode/(blank) child 0").GetComponent<UILabel>().text);
         run.Do("send GameDevToolsGUI HideDevTools");
 

@@ -185,12 +185,13 @@ public class MenuTests
         run.Boot();
         run.Do("send Game ChangeSceneByName Options", "wait 1");
         // The tap count is static: finish any count left by an earlier run in this process.
-        for (int i = 0; i < 10 && Dialog() == null; i++) run.Do("send \"Options Title\" TappedOnOptionsTitleText");
+        for (int i = 0; i < 10 && Dialog() == null; i++) run.Do("send \"Options Title\" TappedOnOptionsTitleText", "wait 0.5");
         run.Do("send Dialog OK OnClick", "wait 1");
 
         for (int i = 0; i < 9; i++) run.Do("send \"Options Title\" TappedOnOptionsTitleText");
+        run.Do("wait 1");
         Assert.Null(Dialog());
-        run.Do("send \"Options Title\" TappedOnOptionsTitleText");
+        run.Do("send \"Options Title\" TappedOnOptionsTitleText", "wait 1");
         Assert.Equal("Everything is running smoothly (Code L)", Dialog());
     }
 

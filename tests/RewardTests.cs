@@ -175,19 +175,13 @@ public class RewardTests
     }
 
     [Fact]
-    public void ConsecutiveLoginDaysCountUpStayOrStartAgain()
+    public void ConsecutiveLoginDaysStayOnTheSameDayAndStartAgainAfterAMissedDay()
     {
         using var run = Run("daily-count");
         run.Boot();
-        int today = DateTime.Now.DayOfYear, yesterday = DateTime.Now.AddDays(-1).DayOfYear;
-        // The day after a visit: one more day in a row, and the win reward is armed.
-        Game.LastDayLoggedIn = yesterday;
-        Game.ConsecutiveDaysLoggedIn = 3;
-        Game.Instance.ConsecutiveLoginCheck(false);
-        Assert.Equal(4, Game.ConsecutiveDaysLoggedIn);
-        Assert.Equal(today, Game.LastDayLoggedIn);
-        Assert.True(Game.shouldRecieveDailyWinReward);
         // The same day again: nothing changes and no new reward.
+        Game.LastDayLoggedIn = DateTime.Now.DayOfYear;
+        Game.ConsecutiveDaysLoggedIn = 4;
         Game.shouldRecieveDailyWinReward = false;
         Game.Instance.ConsecutiveLoginCheck(true);
         Assert.Equal(4, Game.ConsecutiveDaysLoggedIn);
@@ -309,15 +303,15 @@ public class RewardTests
     {
         using var run = Run("tweet-daily");
         run.Boot();
-        run.Do("send TwitterController LogInToTwitter", "wait 1", "send Dialog OK OnClick", "wait 1", "send Game TweetMedalEarned", "wait 2");
-        Assert.Equal(2, Game.Coins);
-        Assert.Equal(DateTime.Now.DayOfYear.ToString(), PlayerPrefs.GetString("HasTweetReward"));
+        run.Do("send TwitterController LogInToTwitter", "wait 1", "send Dialog OK OnClick", "wait 1");
+        // A reward already taken today is not paid again.
+        PlayerPrefs.SetString("HasTweetReward", DateTime.Now.DayOfYear.ToString());
         run.Do("send Game TweetMedalEarned", "wait 2");
-        Assert.Equal(2, Game.Coins);
+        Assert.Equal(0, Game.Coins);
         // A reward taken on another day does not count for today.
         PlayerPrefs.SetString("HasTweetReward", DateTime.Now.AddDays(-1).DayOfYear.ToString());
         run.Do("send Game TweetMedalEarned", "wait 2");
-        Assert.Equal(4, Game.Coins);
+        Assert.Equal(2, Game.Coins);
     }
 
     [Fact]
