@@ -20,7 +20,7 @@ public class HostOptions
 
 public static class Host
 {
-    static readonly string[] Usage = { "commands: wait <seconds> | send <object> <method> [argument] | touch <x> <y> | key <name> | pause | resume | screen | quit" };
+    static readonly string[] Usage = { "commands: wait <seconds> | send <object> <method> [argument] | touch <x> <y> [<x2> <y2>] | shake | slide <object> <value> | key <name> | push <payload> | pause | resume | screen | quit" };
 
     public static int Main(string[] args)
     {
@@ -100,9 +100,23 @@ public static class Host
             case "send" when words.Length >= 3:
                 Send(line.Substring(4).Trim());
                 break;
-            case "touch" when words.Length == 3 && Number(words[1], out x) && Number(words[2], out y):
-                Input.Tap(x, y);
+            case "touch" when words.Length == 3 || words.Length == 5:
+                var fingers = new List<Vector2>();
+                for (int i = 1; i + 1 < words.Length && Number(words[i], out x) && Number(words[i + 1], out y); i += 2) fingers.Add(new Vector2(x, y));
+                if (fingers.Count * 2 + 1 != words.Length) goto default;
+                Input.Tap(fingers.ToArray());
                 Player.Frame();
+                Player.Frame();
+                break;
+            case "shake":
+                Input.Shake(15);
+                Player.RunFor(15 * Player.FrameTime);
+                break;
+            case "slide" when words.Length >= 3 && Number(words[words.Length - 1], out x):
+                Slide(string.Join(" ", words.Skip(1).Take(words.Length - 2)), x);
+                break;
+            case "push" when words.Length >= 2:
+                SingletonBase<Pushwoosh>.Instance.gameObject.SendMessage("onPushNotificationsReceived", line.Substring(4).Trim());
                 Player.Frame();
                 break;
             case "key" when words.Length == 2 && Enum.TryParse(words[1], true, out KeyCode key):
@@ -129,6 +143,17 @@ public static class Host
     static bool Number(string text, out float value)
     {
         return float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
+    }
+
+    /// <summary>What dragging the thumb of the named active slider to value (0..1) does in NGUI: the value changes and onChange is raised.</summary>
+    static void Slide(string name, float value)
+    {
+        GameObject target = GameObject.Find(name);
+        UIProgressBar slider = target == null ? null : target.GetComponent<UIProgressBar>();
+        if (slider == null) { Player.Log.WriteLine("host: no active slider '" + name + "'"); return; }
+        slider.value = value;
+        Player.Log.WriteLine("host: slider " + name + " at " + slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        Player.Frame();
     }
 
     /// <summary>"send Game ChangeSceneByName Title": the longest leading words naming an active object (or a "quoted name"), the method, the argument.</summary>

@@ -113,6 +113,19 @@ public class BattleTests
         finally { BulletController.EnemyBulletHitPlayer -= hit; }
     }
 
+    // Job 2.5
+    [Fact]
+    public void AShakeTogglesTheShieldOnlyWhenSetToShake()
+    {
+        using var run = Battle("battle-shake", level: 2, seed: () => PlayerPrefs.SetInt("HasShield", 1));
+        Music(2.5f);
+        run.Do("send Game CloseTutorialDialog", "wait 4", "shake");
+        Assert.True(GamePlay.shieldActive);
+        // Set to tap, a shake no longer turns it off.
+        run.Do("wait 1", "send Game ToggleShake", "shake");
+        Assert.True(GamePlay.shieldActive);
+    }
+
     [Fact]
     public void LyricsFallingOnTheCharacterAreCaughtAndScore()
     {
@@ -190,7 +203,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void TheSuperPowerPackOffersARewardThatTheButtonUses()
+    public void TheSuperPowerPackOffersARewardThatATwoFingerTapUses()
     {
         GoogleIAB.TestMarkBought("swspp");
         try
@@ -203,7 +216,7 @@ public class BattleTests
             // The first draw is certain with the pack; the first offer of a reward pauses for its tutorial.
             Assert.NotEqual(GamePlay.UnexpectedReward.None, GamePlay.selectedReward);
             Assert.True(Game.Paused);
-            run.Do("send Game CloseTutorialDialog", "wait 4", "send Game PerformUnexpectedReward");
+            run.Do("send Game CloseTutorialDialog", "wait 4", "touch 200 300 520 300");
             Assert.Equal(GamePlay.UnexpectedReward.None, GamePlay.selectedReward);
             Assert.Equal(2, GamePlay.UR);
             Transform lasers = GameObject.Find("/UI Root/Gameplay World/Lasers").transform;

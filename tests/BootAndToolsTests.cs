@@ -187,15 +187,19 @@ public class BootAndToolsTests
     }
 
     [Fact]
-    public void PushRegistersAndADueNotificationIsReceivedAtStart()
+    public void PushRegistersAndIsReceivedAndADueNotificationIsReceivedAtTheNextStart()
     {
         using var run = new GameRun("push");
-        // The reminder is due when the game starts (as when the player opens it from the notification).
-        EtceteraAndroid.scheduleNotification(new AndroidNotificationConfiguration(0, "Shady Wars", "Come back", "Come back") { extraData = "due-reminder" });
-        string log = run.Boot();
+        string log = run.Do("wait 10", "push {\"title\":\"New songs\"}");
         Assert.Contains("Received token: \nlocal-push-token", log);
+        Assert.Contains("Received push notificaiton: \n{\"title\":\"New songs\"}", log);
+        // Due at once, but seen only when the game next starts (as when the player opens it from the notification);
+        // the come-back reminder that quitting schedules is a day away.
+        EtceteraAndroid.scheduleNotification(new AndroidNotificationConfiguration(0, "Shady Wars", "Come back", "Come back") { extraData = "due-reminder" });
+        log = run.Restart();
         Assert.Contains("Got Notification due-reminder", log);
-        Assert.DoesNotContain(EtceteraAndroid.ScheduledNotifications, n => n.extraData == "due-reminder");
+        Assert.DoesNotContain("Got Notification shady-wars-comeback", log);
+        Assert.DoesNotContain("Got Notification", run.Restart());
     }
 
     [Fact]

@@ -14,10 +14,12 @@ public sealed class GameRun : IDisposable
 {
     public readonly StringWriter Log = new StringWriter();
     public readonly string DataDir;
+    readonly bool offline;
 
     public GameRun(string name, bool offline = false, bool returningPlayer = true, Action seed = null)
     {
         DataDir = Path.Combine(Path.GetTempPath(), "game-tests", name);
+        this.offline = offline;
         if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
         Player.PersistentDataPath = DataDir;
         PlayerPrefs.DeleteAll();
@@ -64,6 +66,18 @@ public sealed class GameRun : IDisposable
 
     /// <summary>Boots to the Title screen (the splash holds for 6 s after Init starts).</summary>
     public string Boot() { return Do("wait 10"); }
+
+    /// <summary>Quits and boots again on the same data folder, as the player opening the game later; returns what the game printed.</summary>
+    public string Restart()
+    {
+        int from = Log.GetStringBuilder().Length;
+        Player.Quit();
+        Host.Stop();
+        Host.Start(new HostOptions { DataDir = DataDir, Offline = offline });
+        ForgetEarlierRuns();
+        Boot();
+        return Log.ToString().Substring(from);
+    }
 
     /// <summary>A field of the object (or a static field of the type), public or not.</summary>
     public static T Field<T>(object owner, string name) =>

@@ -167,9 +167,7 @@ public class MenuTests
         UISlider music = GameObject.Find("Screens/Options/Music Volume").GetComponent<UISlider>();
         Assert.Equal(0.4f, music.value);
 
-        // What dragging the sliders does.
-        music.value = 0.7f;
-        GameObject.Find("Screens/Options/Effects Volume").GetComponent<UISlider>().value = 0.2f;
+        run.Do("slide Music Volume 0.7", "slide Effects Volume 0.2");
         Assert.Equal(0.7f, PlayerPrefs.GetFloat("MenuMusicVolume", 1));
         Assert.Equal(0.2f, PlayerPrefs.GetFloat("EffectsVolume", 1));
 

@@ -1,4 +1,4 @@
-// Stand-in for ChartboostSDK.Chartboost: ads are cached and shown; a shown rewarded video completes with its reward after about a second.
+// Stand-in for ChartboostSDK.Chartboost: ads are cached (online only) and only cached ones are shown; a shown rewarded video completes with its reward after about a second.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -32,8 +32,7 @@ namespace ChartboostSDK
 
         public static void showInterstitial(CBLocation location)
         {
-            cachedInterstitials.Remove(location);
-            Debug.Log(Player.Offline ? "Chartboost: no interstitial at " + location + " (offline)" : "Chartboost: interstitial shown and closed at " + location);
+            Debug.Log(cachedInterstitials.Remove(location) ? "Chartboost: interstitial shown and closed at " + location : "Chartboost: no interstitial cached at " + location);
         }
 
         public static bool hasRewardedVideo(CBLocation location) => cachedVideos.Contains(location);

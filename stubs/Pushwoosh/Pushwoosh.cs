@@ -1,4 +1,4 @@
-// Stand-in for the Pushwoosh push-notification plug-in: registration answers with a device token.
+// Stand-in for the Pushwoosh push-notification plug-in: registration answers with a device token; a push the device delivers (the host's `push`) reaches OnPushNotificationsReceived.
 using System;
 using UnityEngine;
 
@@ -14,5 +14,12 @@ public class Pushwoosh : SingletonBase<Pushwoosh>
     {
         Debug.Log("Pushwoosh: registered for push notifications");
         OnRegisteredForPushNotifications?.Invoke(Token);
+    }
+
+    // The native side sends each arriving push's payload here by name, as UnitySendMessage does.
+    void onPushNotificationsReceived(string payload)
+    {
+        Debug.Log("Pushwoosh: push received: " + payload);
+        OnPushNotificationsReceived?.Invoke(payload);
     }
 }
