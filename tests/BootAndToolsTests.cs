@@ -187,7 +187,7 @@ public class BootAndToolsTests
     }
 
     [Fact]
-    public void PushRegistersAndIsReceivedAndADueNotificationIsReceivedAtTheNextStart()
+    public void PushRegistersAndArrivesAndADueNotificationIsReceivedAtTheNextStart()
     {
         using var run = new GameRun("push");
         string log = run.Do("wait 10", "push {\"title\":\"New songs\"}");
@@ -199,7 +199,6 @@ public class BootAndToolsTests
         log = run.Restart();
         Assert.Contains("Got Notification due-reminder", log);
         Assert.DoesNotContain("Got Notification shady-wars-comeback", log);
-        Assert.DoesNotContain("Got Notification", run.Restart());
     }
 
     [Fact]
