@@ -7,8 +7,8 @@ using UnityEngine;
 /// </summary>
 public class GamePlayNavigation : MonoBehaviour
 {
-	// In the stage's local pixels: half of the 1334-pixel stage less a margin for the character.
-	public static float screenLimit = 600f;
+	// In the stage's local pixels: half of the 720-pixel stage less a 60-pixel margin for the character.
+	public static float screenLimit = 300f;
 
 	void Update()
 	{

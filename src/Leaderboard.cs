@@ -13,9 +13,6 @@ public class Leaderboard : MonoBehaviour
 		get {
 			if (instance == null) {
 				instance = FindObjectOfType<Leaderboard>();
-				if (instance == null) {
-					instance = new GameObject("Leaderboard").AddComponent<Leaderboard>();
-				}
 			}
 			return instance;
 		}

@@ -11,15 +11,12 @@ public class Leaderboard_Medals : MonoBehaviour
 	static Leaderboard_Medals instance;
 
 	/// <summary>
-	/// Found in the scene or created, so it is never null when the Title screen asks for it.
+	/// The scene's one (on the Leaderboard object).
 	/// </summary>
 	public static Leaderboard_Medals Instance {
 		get {
 			if (instance == null) {
 				instance = FindObjectOfType<Leaderboard_Medals>();
-				if (instance == null) {
-					instance = new GameObject("Leaderboard_Medals").AddComponent<Leaderboard_Medals>();
-				}
 			}
 			return instance;
 		}

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Debug overlay for the background animation sync: shows the last sync text it was given. It is
-/// found in the scene or created, so Instance is never null; without a label it shows nothing.
+/// Debug overlay for the background animation sync: shows the last sync text it was given. Instance
+/// is the scene's one; without a label it shows nothing.
 /// </summary>
 public class _BGANIMATIONDEBUGGER : MonoBehaviour
 {
@@ -12,9 +12,6 @@ public class _BGANIMATIONDEBUGGER : MonoBehaviour
 		get {
 			if (instance == null) {
 				instance = FindObjectOfType<_BGANIMATIONDEBUGGER>();
-				if (instance == null) {
-					instance = new GameObject("_BGANIMATIONDEBUGGER").AddComponent<_BGANIMATIONDEBUGGER>();
-				}
 			}
 			return instance;
 		}

@@ -72,6 +72,9 @@ public class BattleTests
         Assert.Equal(x, GamePlay.cachedCharacter.position.x, 3);
         run.Do("touch 100 300");
         Assert.True(GamePlay.cachedCharacter.position.x < -0.3f);
+        // A finger at the stage's edge: the character stops screenLimit (300) from the middle, still on the 720-pixel stage.
+        run.Do("touch 720 300");
+        Assert.Equal(300f, GamePlay.cachedCharacter.localPosition.x, 3);
     }
 
     [Fact]

@@ -71,6 +71,7 @@ public class BootAndToolsTests
     public void ScreenChangesFadeKeepABackTrailAndSwitchMusic()
     {
         using var run = new GameRun("screens");
+        Assert.Contains("screen: Splash", run.Do("wait 2", "screen"));
         run.Boot();
         Assert.Equal("Title", SceneController.CurrentSceneName);
         Assert.Contains("intro", MusicClip());
@@ -85,6 +86,18 @@ public class BootAndToolsTests
         Assert.Equal("Level Select", SceneController.CurrentSceneName);
         run.Do("send Game PreviousScene", "wait 1.5");
         Assert.Equal("Title", SceneController.CurrentSceneName);
+    }
+
+    [Fact]
+    public void PanelsAndPopupsStayHiddenUntilTheCodeShowsThem()
+    {
+        using var run = new GameRun("panels");
+        run.Boot();
+        foreach (string field in new[] { "rateDialog", "volumeDialog", "downloadPopup", "FBDIALOG" })
+            Assert.False(Field<GameObject>(Game.Instance, field).activeSelf, field);
+        Assert.False(Field<UIPanel>(Game.Instance, "theFuckingBragWindow").gameObject.activeSelf);
+        foreach (string field in new[] { "medalEarnedPanel", "medalCompletedContainer", "breakPopup", "activeBreakPopup", "pauseMenuPanel", "gameOver_ButtonConfiguration3" })
+            Assert.False(Field<GameObject>(GamePlay.Instance, field).activeSelf, field);
     }
 
     [Fact]

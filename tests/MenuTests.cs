@@ -235,7 +235,7 @@ public class MenuTests
         Assert.Contains("Win all Rap Baby battles to unlock Rap Pro.", Dialog());
 
         run.Do("send Dialog OK OnClick", "wait 1", "send \"0. GROUP HEADER\" OnClick", "wait 1");
-        Assert.Equal("Shady Wars - Rap Baby", Label("warCompleteLabel"));
+        Assert.Equal("Shady Wars - Rap Baby", GameObject.Find("UI Root/Medal Earned Panel/Medal Completed/Container/Title").GetComponent<UILabel>().text);
     }
 
     // Job 3.3

@@ -90,9 +90,10 @@ public class RewardTests
         string log = Win(run, 5);
         Assert.Contains("SHOWING TOTAL VICTORY FOR NORMAL MODE", log);
         Assert.Contains("Flurry event: Round Completed", log);
-        Assert.Contains("warCompleteLabel: Shady Wars - Rap Baby", log);
+        Assert.Contains("Medal Completed/Container/Title: Shady Wars - Rap Baby", log);
         Assert.True(Shown(GamePlay.Instance, "medalCompletedContainer"));
         Assert.Equal("true", PlayerPrefs.GetString("Showed Completion Display for Round 1"));
+        Assert.Contains("status posted: \"I just earned Total Victory for Rap Baby on #ShadyWars", run.Do("send Game TweetMedalEarned", "wait 3"));
     }
 
     [Fact]
@@ -207,7 +208,9 @@ public class RewardTests
         Win(run, 0);
         string log = run.Do("send Game HideMedalEarnedScreen", "send Game ReturnToMenu_WithSongSelected 0", "wait 3", "screen");
         Assert.Contains("Dialog Text: You need 40 more coins to unlock Quiet Second. Watch a short video now to earn 10 coins!", log);
-        log = run.Do("send Dialog OK OnClick", "wait 2", "screen");
+        Assert.Contains("Waiting Text: This might take a while.\nPlease wait.", run.Do("send Dialog OK OnClick", "wait 0.5", "screen"));
+        log = run.Do("wait 1.5", "screen");
+        Assert.DoesNotContain("Please wait.", log);
         Assert.Contains("Dialog Text: Thanks for watching. You now have 10 more coins!", log);
         Assert.Contains("Flurry event: Chartboost Ad Reward Given", log);
         Assert.Equal(20, Game.Coins);
