@@ -51,9 +51,9 @@ public class BattleTests
     {
         using var run = Battle("battle-start");
         Assert.Contains("screen: Gameplay", run.Do("screen"));
-        Assert.Equal(7, GamePlay.Instance.SongEventList.Count + Field<System.Collections.IList>(GamePlay.Instance, "ActionEventList").Count);
+        Assert.Equal(56, GamePlay.Instance.SongEventList.Count + Field<System.Collections.IList>(GamePlay.Instance, "ActionEventList").Count);
         UntilOver();
-        Assert.Equal(4, GamePlay.CurrentScore);
+        Assert.Equal(53, GamePlay.CurrentScore);
         Assert.True(Game.DidBeatLevel(0));
 
         run.Do("send Game StartNextLevel");
@@ -151,14 +151,18 @@ public class BattleTests
     [Fact]
     public void ADroppedCoinIsCollectedWhenTheCharacterWalksToIt()
     {
-        using var run = Battle("battle-coin");
-        Music(1f);
-        run.Do("send Game DropCoin 3", "wait 0.3");
+        // Level03 drops a coin of 5 at 4 s; it is paid with the battle's result.
+        using var run = Battle("battle-coin", level: 2);
+        Music(4.3f);
         DropCoinController coin = (DropCoinController)UnityEngine.Object.FindObjectOfType(typeof(DropCoinController));
         string log = run.Do("touch " + ScreenX(coin.transform.position.x) + " 300", "wait 0.2");
-        Assert.Contains("Show Coin HEads up with value of: 3", log);
-        Assert.Equal(3, Field<int>(GamePlay.Instance, "coinsCollected"));
+        Assert.Contains("Show Coin HEads up with value of: 5", log);
+        Assert.Equal(5, Field<int>(GamePlay.Instance, "coinsCollected"));
         Assert.False(coin.collider.enabled);
+        UntilOver();
+        run.Do("wait 8");
+        Assert.Contains("COLLECTED 5 COINS", Field<UILabel>(GamePlay.Instance, "CollectedCoinsLabel").text);
+        Assert.True(Game.Coins >= 5);
     }
 
     [Fact]
@@ -308,7 +312,7 @@ public class BattleTests
     public void FullRestartStartsTheBattleAgainFromTheTop()
     {
         using var run = Battle("battle-restart");
-        Music(6.5f);
+        Music(5.5f);
         string log = run.Do("send Game TryFullRestart");
         Assert.Contains("Restart From Beginning", log);
         Assert.Empty(GamePlay.Instance.ownCheckPoints);

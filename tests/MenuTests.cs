@@ -206,10 +206,10 @@ public class MenuTests
         Transform first = list.Find("0. Level01"), second = list.Find("3. Level04");
         Assert.Equal("SILENT START", first.Find("SongName").GetComponent<UILabel>().text);
         Assert.False(first.Find("Lock").gameObject.activeSelf);
-        Assert.Equal(3f / (4 + 8 + 6), first.Find("SongName/ProgressBar").GetComponent<UIProgressBar>().value, 3);
+        Assert.Equal(3f / (53 + 53 + 7), first.Find("SongName/ProgressBar").GetComponent<UIProgressBar>().value, 3);
         Assert.True(second.Find("Lock").gameObject.activeSelf);
         Assert.False(second.Find("Highlight").gameObject.activeSelf);
-        Assert.Equal("3/4", Label("levelScoreLabel"));
+        Assert.Equal("3/53", Label("levelScoreLabel"));
         Assert.NotNull(GameObject.Find("Screens/Level Select/Badges"));
 
         run.Do("send \"3. Level04\" OnClick", "wait 1");

@@ -60,7 +60,7 @@ public class RewardTests
         Assert.Equal(10, Game.Coins);
         Assert.Equal("true", PlayerPrefs.GetString("Beat Level 1"));
         Assert.Equal("true", PlayerPrefs.GetString("Level Coin Reward Given-1"));
-        Assert.Equal(4, PlayerPrefs.GetInt("Level-1-Score"));
+        Assert.Equal(53, PlayerPrefs.GetInt("Level-1-Score"));
         // A replay pays the smaller replay reward.
         run.Do("send Game HideMedalEarnedScreen", "send Game ReturnToMenu_WithSongSelected 0", "wait 2");
         log = Win(run, 0);
@@ -205,7 +205,8 @@ public class RewardTests
         using var run = Run("unlock-video", () => Beaten(1, 2));
         run.Boot();
         Win(run, 0);
-        string log = run.Do("send Game HideMedalEarnedScreen", "send Game ReturnToMenu_WithSongSelected 0", "wait 3", "screen");
+        // The 53 catches of battle 1 also earn the post-battle video offer, which comes first.
+        string log = run.Do("send Game HideMedalEarnedScreen", "send Game ReturnToMenu_WithSongSelected 0", "wait 3", "send Dialog Cancel OnClick", "wait 2", "screen");
         Assert.Contains("Dialog Text: You need 40 more coins to unlock Quiet Second. Watch a short video now to earn 10 coins!", log);
         log = run.Do("send Dialog OK OnClick", "wait 2", "screen");
         Assert.Contains("Dialog Text: Thanks for watching. You now have 10 more coins!", log);

@@ -3,6 +3,7 @@ using System.IO;
 using Prime31;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 /// <summary>Jobs 4 (characters), 5 (upgrades bought with coins) and 6 (store and in-app purchases).</summary>
 public class ShopTests
@@ -144,13 +145,7 @@ public class ShopTests
     {
         using var run = new GameRun("shop-extra-life", seed: () => PlayerPrefs.SetInt("Coins", 30));
         run.Boot();
-        // Extra lives are sold from the fifth song on (list index 12); the catalog is made longer with copies of its songs.
-        for (int i = 0; Game.Levels.Count < 15; i++)
-        {
-            var level = (Level)Game.Levels[i].Clone();
-            level.levelID = 100 + i;
-            Game.Levels.Add(level);
-        }
+        // Extra lives are sold from list index 12 on, the first battle of round 4.
         Game.SelectedLevel = 12;
         string dialog = run.Do("send Game ChangeSceneByName Upgrade", "wait 1", "send Game BuyExtraLife", "wait 1", "screen");
         Assert.Contains("Unlock Extra Life for", dialog);
@@ -161,6 +156,21 @@ public class ShopTests
     }
 
     // ---- 6. Store and in-app purchases
+
+    [Fact]
+    public void WithRapGodAllowedTheStorePricesItUntilItsRoundIsOwned()
+    {
+        using var run = new GameRun("shop-rap-god", seed: () => PlayerPrefs.SetString("Allow RapGod", "True"));
+        run.Boot();
+        run.Do("send Game ChangeSceneByName Store", "wait 1");
+        UILabel rapGod = Field<GameObject>(Game.Instance, "store_RapGodUnlockButton").GetComponentInChildren<UILabel>();
+        Assert.Equal("$4.99", rapGod.text);
+        // Round 4 owned and its seventh battle (list index 18, levelID 19) owned.
+        PlayerPrefs.SetString("Round 4 Owned", "true");
+        PlayerPrefs.SetString("LevelOwned-19", "true");
+        run.Do("send Game ChangeSceneByName Title", "wait 1", "send Game ChangeSceneByName Store", "wait 1");
+        Assert.Equal("OWNED", rapGod.text);
+    }
 
     [Fact]
     public void BuyingAProductIsAnsweredUnpaidAndGrantsNothing()
