@@ -446,7 +446,7 @@ public class BattleTests
     [Fact]
     public void FullRestartAsksFirstOnlyWhenOwnCheckpointsWouldBeLost()
     {
-        // Level02 (8 events, 5 misses allowed): after its checkpoint with a low score the restart asks.
+        // Level02 (53 events, 5 misses allowed): after its checkpoint with a low score the restart asks.
         using var run = Battle("battle-restart-ask", level: 1);
         Music(6.2f);
         run.Do("send Game TryFullRestart", "wait 0.1");
