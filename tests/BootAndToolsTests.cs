@@ -258,6 +258,9 @@ public class BootAndToolsTests
         Tool(run, "UnlockFullGame");
         Assert.True(Game.FULLGAMEUNLOCKED);
         Assert.Equal("true", PlayerPrefs.GetString("Round 2 Owned"));
+        // Beats the first 21 levels and owns the song at index 21, so it needs at least 22 levels.
+        Assert.DoesNotContain("Exception", Tool(run, "UnlockPhenomenal"));
+        Assert.True(Enumerable.Range(0, 21).All(Game.DidBeatLevel) && Game.LevelOwned(21));
         Tool(run, "BeatGame");
         run.Do("send GameDevToolsGUI HideDevTools", "wait 5");
         Assert.False(GamePlay.GameInProgress);

@@ -13,7 +13,7 @@ public class BootTests
         // The server's catalogs (Version 2, EndOfFile true) are written as a pair and loaded.
         Assert.True(File.Exists(Path.Combine(run.DataDir, "SongLibrary3.json")));
         Assert.True(File.Exists(Path.Combine(run.DataDir, "Levels3.library")));
-        Assert.Equal(21, Game.Levels.Count);
+        Assert.Equal(24, Game.Levels.Count);
     }
 
     [Fact]

@@ -145,7 +145,7 @@ public class ShopTests
     {
         using var run = new GameRun("shop-extra-life", seed: () => PlayerPrefs.SetInt("Coins", 30));
         run.Boot();
-        // Extra lives are sold from list index 12 on, the first battle of round 4.
+        // Extra lives are sold from list index 12 on, the first battle of round 3's second song.
         Game.SelectedLevel = 12;
         string dialog = run.Do("send Game ChangeSceneByName Upgrade", "wait 1", "send Game BuyExtraLife", "wait 1", "screen");
         Assert.Contains("Unlock Extra Life for", dialog);
@@ -165,9 +165,9 @@ public class ShopTests
         run.Do("send Game ChangeSceneByName Store", "wait 1");
         UILabel rapGod = Field<GameObject>(Game.Instance, "store_RapGodUnlockButton").GetComponentInChildren<UILabel>();
         Assert.Equal("$4.99", rapGod.text);
-        // Round 4 owned and its seventh battle (list index 18, levelID 19) owned.
+        // Round 4 owned and its seventh battle (list index 21, levelID 22) owned.
         PlayerPrefs.SetString("Round 4 Owned", "true");
-        PlayerPrefs.SetString("LevelOwned-19", "true");
+        PlayerPrefs.SetString("LevelOwned-22", "true");
         run.Do("send Game ChangeSceneByName Title", "wait 1", "send Game ChangeSceneByName Store", "wait 1");
         Assert.Equal("OWNED", rapGod.text);
     }
