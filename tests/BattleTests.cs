@@ -60,6 +60,10 @@ public class BattleTests
         Music(0.5f);
         Assert.Equal(1, Game.SelectedLevel);
         Assert.Contains("BattleLabel: Rap Baby - BATTLE 2", run.Do("screen"));
+        // Battle 2's sniper comes from the pool that battle 1's buzzsaws went back to, and is still shot dead.
+        Music(4.4f);
+        run.Do("touch 612 300", "touch 614 302", "touch 612 300", "touch 614 302", "wait 0.6");
+        Assert.Equal(1, GamePlay.enemyKilledCount);
     }
 
     [Fact]

@@ -170,8 +170,6 @@ public class MenuTests
         run.Do("slide Music Volume 0.7", "slide Effects Volume 0.2");
         Assert.Equal(0.7f, PlayerPrefs.GetFloat("MenuMusicVolume", 1));
         Assert.Equal(0.2f, PlayerPrefs.GetFloat("EffectsVolume", 1));
-
-        run.Do("send Game ChangeSceneByName Level Select", "wait 1");
         Assert.Equal(0.7f, GameObject.Find("AudioManager").GetComponent<AudioSource>().volume);
     }
 

@@ -1,5 +1,7 @@
 // Stand-in for NGUI's EventDelegate (headless): a callback, or a method the scene names on a target, kept in a list and run when the list is executed.
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 public class EventDelegate
@@ -10,6 +12,28 @@ public class EventDelegate
     // Set by the scene: the method sent by name to the target object (as SendMessage, so private methods are reached).
     GameObject mTarget;
     string mMethodName;
+    // Set by the scene: the method's arguments, each read from a field or property of a scene object's components.
+    Parameter[] mParameters;
+
+    public class Parameter
+    {
+        public GameObject obj;
+        public string field;
+
+        public object value
+        {
+            get
+            {
+                const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+                foreach (Component c in obj.GetComponents<Component>())
+                {
+                    if (c.GetType().GetField(this.field, all) is FieldInfo f) return f.GetValue(c);
+                    if (c.GetType().GetProperty(this.field, all) is PropertyInfo p) return p.GetValue(c);
+                }
+                return null;
+            }
+        }
+    }
 
     EventDelegate() { }
 
@@ -29,7 +53,19 @@ public class EventDelegate
         foreach (var d in list.ToArray())
         {
             if (d.mCallback != null) d.mCallback();
+            else if (d.mTarget != null && d.mParameters != null) d.Invoke();
             else if (d.mTarget != null) d.mTarget.SendMessage(d.mMethodName);
+        }
+    }
+
+    /// <summary>Calls the named method of the target's components with the parameters' current values.</summary>
+    void Invoke()
+    {
+        object[] args = mParameters.Select(p => p.value).ToArray();
+        foreach (Component c in mTarget.GetComponents<Component>())
+        {
+            MethodInfo m = c.GetType().GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (m != null && m.GetParameters().Length == args.Length) { m.Invoke(c, args); return; }
         }
     }
 }

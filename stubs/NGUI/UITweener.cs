@@ -17,11 +17,12 @@ public abstract class UITweener : MonoBehaviour
     /// <summary>Writes the value at factor 0..1 (from -> to) to the target.</summary>
     protected abstract void OnUpdate(float factor);
 
-    /// <summary>Gets or adds the tweener of this type on go and runs it from the start; a zero duration lands at once.</summary>
+    /// <summary>Gets or adds the tweener of this type on go and runs it from the start, without the callbacks of an earlier run; a zero duration lands at once.</summary>
     protected static T Begin<T>(GameObject go, float duration) where T : UITweener
     {
         var tw = go.GetComponent<T>();
         if (tw == null) tw = go.AddComponent<T>();
+        tw.onFinished.Clear();
         tw.duration = duration;
         tw.mFactor = 0f;
         tw.mWait = tw.delay;
