@@ -18,7 +18,7 @@ public class MenuTests
         return dialog == null ? null : GameObject.Find(ConfirmationDialog + "/Dialog Text").GetComponent<UILabel>().text;
     }
 
-    static string Label(string blankField) { return GameObject.Find("(blank) " + blankField).GetComponent<UILabel>().text; }
+    static string Label(string name) { return GameObject.Find(name).GetComponent<UILabel>().text; }
 
     static Transform LevelList() { return GameObject.Find("Screens/Level Select/Level List/Level Container").transform; }
 
@@ -65,13 +65,13 @@ public class MenuTests
         using var run = new GameRun("menus-howto", seed: () => PlayerPrefs.SetInt("Score for Levels of 1", 0));
         run.Boot();
         Assert.Equal("HOW TO PLAY", Label("title_HowToPlayAndShopButton"));
-        run.Do("send \"(blank) title_HowToPlayAndShopButton\" OnClick", "wait 1");
+        run.Do("send title_HowToPlayAndShopButton OnClick", "wait 1");
         Assert.Equal("Help", SceneController.CurrentSceneName);
 
         PlayerPrefs.SetInt("Score for Levels of 1", 51);
         run.Do("send Game ChangeSceneByName Title", "wait 1");
         Assert.Equal("SHOP", Label("title_HowToPlayAndShopButton"));
-        run.Do("send \"(blank) title_HowToPlayAndShopButton\" OnClick", "wait 1");
+        run.Do("send title_HowToPlayAndShopButton OnClick", "wait 1");
         Assert.Equal("Store", SceneController.CurrentSceneName);
     }
 
@@ -113,6 +113,8 @@ public class MenuTests
             Assert.Contains("disable Video Ads that earn coins?", Dialog());
             run.Do("send Dialog OK OnClick", "wait 1");
             Assert.Equal("False", PlayerPrefs.GetString("CanShowVideoAd", ""));
+            // Meanwhile the restore has gone on to Level Select.
+            run.Do("send Game ChangeSceneByName Options", "wait 1");
             Assert.Equal("ENABLE", Label("videoAdToggleButton"));
 
             run.Do("send Game ToggleVideoAds", "wait 1");
@@ -216,7 +218,7 @@ public class MenuTests
         Assert.Equal("QUIET SECOND BY SECOND ARTIST", Label("songTitle"));
         Assert.Equal("50", Label("levelCostDisplay"));
         Assert.Null(GameObject.Find("Screens/Level Select/Badges"));
-        UIButtonMessage play = GameObject.Find("(blank) playButton").GetComponent<UIButtonMessage>();
+        UIButtonMessage play = GameObject.Find("playButton").GetComponent<UIButtonMessage>();
         Assert.Equal(("OpenBuyLevelScreen", 3), (play.functionName, play.intParam));
 
         run.Do("send \"0. Level01\" OnClick", "wait 1");
@@ -246,7 +248,7 @@ public class MenuTests
         run.Do("send Game Begin", "wait 1");
         // Unlocked and never played: highlighted.
         Assert.True(LevelList().Find("3. Level04/Highlight").gameObject.activeSelf);
-        run.Do("send \"3. Level04\" OnClick", "wait 1", "send \"(blank) playButton\" OnClick", "wait 1");
+        run.Do("send \"3. Level04\" OnClick", "wait 1", "send playButton OnClick", "wait 1");
         Assert.Equal("Unlock and download Quiet Second\nfor 50 coins?\n\nYou have 100 coins.", Dialog());
 
         run.Do("send Dialog OK OnClick", "wait 1");
@@ -261,17 +263,17 @@ public class MenuTests
     {
         using var run = new GameRun("menus-unlock-no", offline: true, seed: () => SeedReturningPlayerWith(10, 1));
         run.Boot();
-        run.Do("send Game Begin", "wait 1", "send \"3. Level04\" OnClick", "wait 1", "send \"(blank) playButton\" OnClick", "wait 1");
+        run.Do("send Game Begin", "wait 1", "send \"3. Level04\" OnClick", "wait 1", "send playButton OnClick", "wait 1");
         Assert.Equal("You must win Battle 2 of Silent Start\nbefore you can unlock this song.", Dialog());
 
         PlayerPrefs.SetString("Beat Level 2", "true");
-        run.Do("send Dialog OK OnClick", "wait 1", "send \"(blank) playButton\" OnClick", "wait 1");
+        run.Do("send Dialog OK OnClick", "wait 1", "send playButton OnClick", "wait 1");
         Assert.StartsWith("You don't have enough coins\nto unlock Quiet Second.\nCost: 50 coins", Dialog());
         run.Do("send Dialog OK OnClick", "wait 1");
         Assert.Equal("Store", SceneController.CurrentSceneName);
 
         PlayerPrefs.SetInt("Coins", 100);
-        run.Do("send Game ChangeSceneByName Level Select", "wait 1", "send \"(blank) playButton\" OnClick", "wait 1");
+        run.Do("send Game ChangeSceneByName Level Select", "wait 1", "send playButton OnClick", "wait 1");
         Assert.StartsWith("Unlock and download Quiet Second", Dialog());
         run.Do("send Dialog OK OnClick", "wait 1");
         Assert.Equal("You must be connected to the internet to unlock this content.", Dialog());

@@ -61,8 +61,9 @@ public class RewardTests
         Assert.Equal("true", PlayerPrefs.GetString("Beat Level 1"));
         Assert.Equal("true", PlayerPrefs.GetString("Level Coin Reward Given-1"));
         Assert.Equal(53, PlayerPrefs.GetInt("Level-1-Score"));
+        // Back at Level Select no label of the end or medal panels shows.
+        Assert.DoesNotMatch("label .*(VICTORY COINS|Ear Medal)", run.Do("send Game HideMedalEarnedScreen", "send Game ReturnToMenu_WithSongSelected 0", "wait 2", "screen"));
         // A replay pays the smaller replay reward.
-        run.Do("send Game HideMedalEarnedScreen", "send Game ReturnToMenu_WithSongSelected 0", "wait 2");
         log = Win(run, 0);
         Assert.Contains("LevelEndPanelLabel: YOU WON 5 VICTORY COINS!", log);
         Assert.Equal(15, Game.Coins);
@@ -335,6 +336,7 @@ public class RewardTests
         Assert.Contains("THIS IS NOT BEING USED???", run.Do("send Game BragNow"));
         run.Do("send Game CloseTheFuckingBragWindow", "wait 1");
         Assert.False(Field<UIPanel>(Game.Instance, "theFuckingBragWindow").gameObject.activeSelf);
+        Assert.False(Field<UIButtonMessage>(Game.Instance, "bragWindowOK_Button").gameObject.activeInHierarchy);
     }
 
     [Fact]
@@ -342,7 +344,7 @@ public class RewardTests
     {
         using var run = Run("twitter");
         run.Boot();
-        string log = run.Do("send TwitterController LogInToTwitter", "wait 2", "screen");
+        string log = run.Do("send Game ChangeSceneByName Options", "wait 1", "send TwitterController LogInToTwitter", "wait 2", "screen");
         Assert.Contains("Flurry event: Twitter Login {userName=local_player}", log);
         Assert.Contains("Dialog Text: You are now connected with Twitter, local_player! Earn 2 coins daily when you Tweet.", log);
         Assert.Contains("twitterOptionsButtonLabel: LOG OUT", log);
@@ -401,7 +403,7 @@ public class RewardTests
     {
         using var run = Run("voice-get");
         run.Boot();
-        string log = run.Do("send Game ChangeSceneByName Store", "wait 2", "send \"(blank) tableContainer/031. Shady Hype/Button - BUY\" OnClick", "wait 1", "screen");
+        string log = run.Do("send Game ChangeSceneByName Store", "wait 2", "send \"Screens/Store/Store Table/031. Shady Hype/Button - BUY\" OnClick", "wait 1", "screen");
         Assert.Contains("Dialog Sub Text: FREE", log);
         log = run.Do("send Dialog OK OnClick", "wait 8", "screen");
         Assert.Contains("Flurry event: Purchased SHADY HYPE Android", log);

@@ -91,10 +91,10 @@ public class ShopTests
     {
         using var run = new GameRun("shop-all-characters");
         run.Boot();
-        string log = run.Do("send Game ChangeSceneByName Character Select", "wait 1", "send Game PurchaseAllCharacters", "wait 3", "screen");
+        string log = run.Do("send Game ChangeSceneByName Character Select", "wait 1", "send Game PurchaseAllCharacters", "wait 1", "screen");
         Assert.Contains("GoogleIAB: purchase of swchar not paid", log);
         Assert.Contains("status: Purchase Failed..", log);
-        Assert.Contains("screen: Character Select", log);
+        Assert.Contains("screen: Character Select", run.Do("wait 2", "screen"));
         Assert.False(Game.ALL_CHARACTERS_UNLOCKED);
         Assert.False(Game.CharacterOwned(1));
     }
@@ -180,10 +180,10 @@ public class ShopTests
         string dialog = run.Do("send Game ChangeSceneByName Store", "wait 1", "send Game PrePurchase SWGC100", "wait 1", "screen");
         Assert.Contains("Get 1,000 coins", dialog);
         Assert.Contains("Dialog Sub Text: $0.99", dialog);
-        string log = run.Do("send Dialog OK OnClick", "wait 3", "screen");
+        string log = run.Do("send Dialog OK OnClick", "wait 1", "screen");
         Assert.Contains("GoogleIAB: purchase of swgc100 not paid", log);
         Assert.Contains("status: Purchase Failed..", log);
-        Assert.Contains("screen: Store", log);
+        Assert.Contains("screen: Store", run.Do("wait 2", "screen"));
         Assert.Equal(5, Game.Coins);
     }
 
@@ -202,6 +202,8 @@ public class ShopTests
         Assert.Contains("store_allCharactersUnlockButton: OWNED", screen);
         Assert.Contains("store_fullGameUnlockButton: $9.99", screen);
         Assert.Contains("store_ThreeLivesForeverUnlockButton: $0.99", screen);
+        // The server's switches took the Rap God item, and its price with it, out of the store.
+        Assert.DoesNotContain("store_RapGodUnlockButton", screen);
     }
 
     [Fact]
@@ -214,7 +216,7 @@ public class ShopTests
             GoogleIAB.TestMarkBought("swchar");
             string log = run.Do("send Game ChangeSceneByName Store", "wait 1", "send Game RestorePurchases", "wait 1", "screen");
             Assert.Contains("Restoring purchase: swchar", log);
-            Assert.Contains("status: Purchases have been Restored..", log);
+            Assert.StartsWith("Purchases have been Restored..", Field<UILabel>(StoreController.Instance, "status").text);
             Assert.True(Game.ALL_CHARACTERS_UNLOCKED);
             Assert.False(Game.ADS_DISABLED);
             Assert.Contains("screen: Level Select", run.Do("wait 2", "screen"));
@@ -291,7 +293,7 @@ public class ShopTests
             // Where billing is not supported the restore fails at once.
             billing.SetValue(null, false);
             string failed = run.Do("send Game RestorePurchases", "wait 1", "screen");
-            Assert.Contains("status: Could not Restore Purchases..", failed);
+            Assert.StartsWith("Could not Restore Purchases..", Field<UILabel>(StoreController.Instance, "status").text);
             Assert.DoesNotContain("GoogleIAB: inventory", failed);
         }
         finally { GoogleIAB.TestClearBought(); billing.SetValue(null, true); }
