@@ -58,14 +58,14 @@ public class EventDelegate
         }
     }
 
-    /// <summary>Calls the named method of the target's components with the parameters' current values.</summary>
+    /// <summary>Calls the named method of the target's scripts with the parameters' current values, as a message is called.</summary>
     void Invoke()
     {
         object[] args = mParameters.Select(p => p.value).ToArray();
-        foreach (Component c in mTarget.GetComponents<Component>())
+        foreach (MonoBehaviour mb in mTarget.GetComponents<MonoBehaviour>())
         {
-            MethodInfo m = c.GetType().GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (m != null && m.GetParameters().Length == args.Length) { m.Invoke(c, args); return; }
+            MethodInfo m = mb.GetType().GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (m != null && m.GetParameters().Length == args.Length) { Player.Call(mb, m, args); return; }
         }
     }
 }
