@@ -211,6 +211,8 @@ public class BattleTests
         Assert.False(winnerEffect.gameObject.activeSelf);
         Music(8.1f);
         Assert.True(winnerEffect.gameObject.activeSelf);
+        // The sync line hit at 5 s writes to the background debugger's label, which sits in the closed dev panel.
+        Assert.DoesNotContain("Hit syncline", run.Do("screen"));
     }
 
     [Fact]
