@@ -65,8 +65,8 @@ public class CharacterLoader : MonoBehaviour
         WWW www = new WWW(System.IO.File.Exists(path) ? "file://" + path : "jar:file://" + Application.dataPath + "!/assets/" + System.IO.Path.GetFileName(path));
         yield return www;
 
-        // A load error is only logged; execution continues and relies on the bundle being null to
-        // skip parsing.
+        // A load error is logged here; execution continues and relies on the bundle being null to
+        // skip parsing and hand onFinished an error message.
         if (www.error != null)
         {
             Debug.LogError("Could not load file at : " + characterName + ".unity3d" + "\nWWW ERROR: " + www.error + " (Path: " + path + ")\nStackTrace = " + StackTraceUtility.ExtractStackTrace());
@@ -84,6 +84,9 @@ public class CharacterLoader : MonoBehaviour
                 returnData = JsonReader.Deserialize(TextFile.text, typeof(Dictionary<string, object>)) as Dictionary<string, object>;
             }
             UnityEngine.Object[] objects = bundle.LoadAll();
+            // Unload(false) frees the bundle but keeps the objects from LoadAll, so the same
+            // bundle can be loaded again later.
+            bundle.Unload(false);
             var data = new CharacterAnimationData();
             foreach (var o in objects)
             {
@@ -238,6 +241,7 @@ public class CharacterLoader : MonoBehaviour
         else
         {
             Debug.LogError("Did not load bundle: " + characterName + ".unity3d");
+            if (onFinished != null) onFinished("Did not load bundle: " + characterName);
         }
         // Disposing after the callback keeps the loaded objects available while the handler runs.
         www.Dispose();

@@ -87,6 +87,16 @@ public class ShopTests
     }
 
     [Fact]
+    public void KenModeWithoutKensDataTellsTheWaitingScreensTheLoadFailed()
+    {
+        // Ken Mode is bought and on, but Ken's character data was never downloaded.
+        using var run = new GameRun("shop-ken-no-data", seed: () => { KenModeBought(); PlayerPrefs.SetString("IsInvincible", "True"); });
+        string log = run.Boot();
+        Assert.Contains("Did not load bundle: Ken.unity3d", log);
+        Assert.Contains("Error Getting Loaded Character for Fast Bullet Display on Menu: Did not load bundle: Ken", log);
+    }
+
+    [Fact]
     public void BuyingAllCharactersIsAnsweredUnpaid()
     {
         using var run = new GameRun("shop-all-characters");
