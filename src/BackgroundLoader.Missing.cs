@@ -86,6 +86,8 @@ public partial class BackgroundLoader : MonoBehaviour
 					if (onFinished != null)
 						onFinished(backgroundData);
 
+				} else {
+					bundle.Unload(false);
 				}
 
 			} else {

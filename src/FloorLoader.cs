@@ -86,8 +86,8 @@ public class FloorLoader : MonoBehaviour {
 
 			yield return query;
 			
-			// Only a load with no error yields a FloorData; on error or a null manifest,
-			// onFinished is never called, so callers waiting on it get nothing.
+			// Only a load with no error yields a FloorData; on error onFinished gets the error
+			// message, and on a null manifest it is never called.
 			if (string.IsNullOrEmpty(query.error)) {
 
 				var bundle = query.assetBundle;
@@ -107,7 +107,7 @@ public class FloorLoader : MonoBehaviour {
 					bundle.Unload(false);
 
 					if (manifestData.ContainsKey ("FloorTexture")) {
-						floorData.floorImage = (Texture)bundleFiles.FirstOrDefault (s => s.name == (string)manifestData ["FloorTexture"]);
+						floorData.floorImage = (Texture)bundleFiles.FirstOrDefault (s => s.name == (string)manifestData ["FloorTexture"] && s is Texture);
 					}
 
 					if (manifestData.ContainsKey ("FloorSprite")) {
@@ -142,10 +142,14 @@ public class FloorLoader : MonoBehaviour {
 					if(onFinished != null)
 						onFinished(floorData);
 
+				} else {
+					bundle.Unload(false);
 				}
 
 			} else {
 				Debug.LogError (query.error);
+				if(onFinished != null)
+					onFinished(query.error);
 			}
 			query.Dispose ();
 		}
