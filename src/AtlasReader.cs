@@ -30,6 +30,8 @@ public class AtlasReader : MonoBehaviour {
 			Debug.LogError("Gameplay.levelBundleFiles not loaded yet...");
 			return;
 		}
+		// The icons of an earlier load are dropped, so the list holds this atlas's icons only.
+		iconList.Clear();
 		string imageName = Game.Levels[Game.SelectedLevel].AtlasFilename;
 		string atlasDataName = imageName + ".png";
 		

@@ -34,7 +34,7 @@ public class BundleManager : MonoBehaviour
 
         if (!extension.Contains(".character_android") && Game.Levels[Game.SelectedLevel].SongID == Game.Levels[0].SongID)
         {
-            path = "jar:file://" + Game.GetDataPath(bundleName + extension, true, !extension.Contains(".character_android"));
+            path = Game.GetDataPath(bundleName + extension, true, !extension.Contains(".character_android"));
         }
         else
         {

@@ -129,8 +129,7 @@ public class Level : System.ICloneable
                     bool isType = false;
                     for (int i = 0; i < checkTypes.Length; i++)
                     {
-                        // The match ignores case, but Enum.Parse below does not, so a name that
-                        // differs only in case passes this check and then throws.
+                        // The match ignores case, as Enum.Parse below does.
                         if (checkTypes[i].ToUpper() == t["type"].ToString().ToUpper())
                         {
                             isType = true;
@@ -144,7 +143,7 @@ public class Level : System.ICloneable
 
                     // This runs even when the check above reported an issue, so an unknown name
                     // still throws here.
-                    enemyTypeData.enemyType = (Enemy.EnemyType)System.Enum.Parse(typeof(Enemy.EnemyType), (string)t["type"]);
+                    enemyTypeData.enemyType = (Enemy.EnemyType)System.Enum.Parse(typeof(Enemy.EnemyType), (string)t["type"], true);
                     // Types not listed here keep the default spawnSound of EnemyTypeData.
                     switch (enemyTypeData.enemyType)
                     {

@@ -147,6 +147,7 @@ public class SongLibrary : MonoBehaviour
 					Game.LoadedScriptsDictionary.Add("SongLibrary-endOfFile", false);
 					Game.LoadedScriptsDictionary.Add("SongLibrary-path", string.Empty);
 					Game.LoadedScriptsDictionary.Add("SongLibrary-version", -1);
+					query.Dispose();
 					yield break;
 				}
 			}
