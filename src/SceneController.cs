@@ -243,11 +243,18 @@ public class SceneController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Needs at least two trail entries; with fewer, indexing throws. Does not check changingScene,
-	/// log analytics or change music.
+	/// Needs at least two trail entries; with fewer, indexing throws. Like ChangeScene, it is dropped
+	/// during a fade; it does not log analytics or change music.
 	/// </summary>
 	public void PreviousScene()
 	{
+		if( changingScene )
+		{
+			return;
+		}
+
+		changingScene = true;
+
 		previousScene = currentScene;
 		currentScene = crumbTrail[crumbTrail.Count - 2];
 		crumbTrail.RemoveAt( crumbTrail.Count - 1 );

@@ -89,9 +89,8 @@ public class BootAndToolsTests
         Assert.Contains("menu", MusicClip());
         run.Do("send Game ChangeSceneByName Character Select", "wait 1.5");
         Assert.Equal("Character Select", SceneController.CurrentSceneName);
-        // Back follows the trail: Title, Level Select, Character Select.
-        run.Do("send Game PreviousScene", "wait 1.5");
-        Assert.Equal("Level Select", SceneController.CurrentSceneName);
+        // Back follows the trail: Title, Level Select, Character Select; a second Back during the fade is dropped.
+        Assert.Contains("screen: Level Select\n", run.Do("send Game PreviousScene", "wait 0.2", "send Game PreviousScene", "wait 1.5", "screen"));
         run.Do("send Game PreviousScene", "wait 1.5");
         Assert.Equal("Title", SceneController.CurrentSceneName);
     }
