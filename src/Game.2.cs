@@ -14,12 +14,14 @@ public partial class Game : MonoBehaviour
         ChartboostSDK.CBLocation loc = ChartboostSDK.CBLocation.locationFromName("Store Screen Offer");
         Action<ChartboostSDK.CBLocation, int> completed = null;
         Action<ChartboostSDK.CBLocation, ChartboostSDK.CBImpressionError> failed = null;
+        Action<ChartboostSDK.CBLocation> dismissed = null;
         completed = (location, reward) =>
         {
             if (location == loc)
             {
                 ChartboostSDK.Chartboost.didFailToLoadRewardedVideo -= failed;
                 ChartboostSDK.Chartboost.didCompleteRewardedVideo -= completed;
+                ChartboostSDK.Chartboost.didDismissRewardedVideo -= dismissed;
 
                 Coins += coinRewardAmount;
 
@@ -50,14 +52,26 @@ public partial class Game : MonoBehaviour
             {
                 ChartboostSDK.Chartboost.didFailToLoadRewardedVideo -= failed;
                 ChartboostSDK.Chartboost.didCompleteRewardedVideo -= completed;
+                ChartboostSDK.Chartboost.didDismissRewardedVideo -= dismissed;
 
                 //Update the store buttons
                 UpdateStorePurchaseButtons();
             }
         };
+        // A video closed before it completes raises no completion, so its handlers go here.
+        dismissed = location =>
+        {
+            if (location == loc)
+            {
+                ChartboostSDK.Chartboost.didFailToLoadRewardedVideo -= failed;
+                ChartboostSDK.Chartboost.didCompleteRewardedVideo -= completed;
+                ChartboostSDK.Chartboost.didDismissRewardedVideo -= dismissed;
+            }
+        };
 
         ChartboostSDK.Chartboost.didFailToLoadRewardedVideo += failed;
         ChartboostSDK.Chartboost.didCompleteRewardedVideo += completed;
+        ChartboostSDK.Chartboost.didDismissRewardedVideo += dismissed;
 
         if (ChartboostSDK.Chartboost.hasRewardedVideo(loc))
         {
@@ -67,6 +81,7 @@ public partial class Game : MonoBehaviour
         {
             ChartboostSDK.Chartboost.didFailToLoadRewardedVideo -= failed;
             ChartboostSDK.Chartboost.didCompleteRewardedVideo -= completed;
+            ChartboostSDK.Chartboost.didDismissRewardedVideo -= dismissed;
 
             ChartboostSDK.Chartboost.cacheRewardedVideo(loc);
             ShowSimpleDialog("Sorry, no video is available now. Please try again later.");

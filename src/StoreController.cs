@@ -64,6 +64,15 @@ public class StoreController : MonoBehaviour {
 		optionsGrid.Reposition();
 	}
 
+	void OnDestroy () {
+		Game.PurchaseFailed -= HandlePurchaseFailed;
+		Game.PurchaseSuccess -= HandlePurchaseSuccess;
+		Game.PurchaseStarted -= HandlePurchaseStarted;
+		Game.PurchaseCanceled -= HandlePurchaseCanceled;
+		Game.RestoreFailed -= HandleRestoreFailed;
+		Game.RestoreSuccess -= HandleRestoreSuccess;
+	}
+
 	private void HandleRestoreSuccess()
 	{
 		status.text = "Purchases have been Restored..\nPlease wait...";

@@ -33,6 +33,11 @@ public class TwitterController : MonoBehaviour
 		HandleTwitterButtonStates();
 	}
 
+	private void OnDestroy()
+	{
+		Prime31.TwitterManager.loginSucceededEvent -= HandleloginSucceededEvent;
+	}
+
 	private void HandleloginSucceededEvent(string obj)
 	{
 		Dictionary<string, string> parameters = new Dictionary<string, string>();
