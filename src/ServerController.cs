@@ -25,7 +25,7 @@ public class ServerController : MonoBehaviour
 	}
 	#endregion Singleton
 
-	private static string serverURL = "http://gameserver.example/fb.php";
+	private static string serverURL = "https://gameserver.example/fb.php";
 
 	public void CallFacebookServer(WWWForm postData, System.Action<string> onFinished)
 	{
