@@ -147,9 +147,8 @@ public partial class Game : MonoBehaviour
     }
 
     /// <summary>
-    /// Stored with DateTime.ToString and read back with DateTime.Parse, both culture-sensitive, and
-    /// with no kind marker. When nothing is stored, the offer is available: the earliest date is
-    /// returned.
+    /// Stored in the sortable ("s") form, which DateTime.Parse reads under any culture, with no kind
+    /// marker. When nothing is stored, the offer is available: the earliest date is returned.
     /// </summary>
     public static DateTime StoreCoin50_NextAvailableDate_UTC_ServerTime
     {
@@ -164,7 +163,7 @@ public partial class Game : MonoBehaviour
         }
         set
         {
-            PlayerPrefs.SetString("StoreCoin50_NextAvailableDate_UTC_ServerTime", value.ToString());
+            PlayerPrefs.SetString("StoreCoin50_NextAvailableDate_UTC_ServerTime", value.ToString("s"));
         }
     }
 

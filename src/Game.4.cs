@@ -327,7 +327,7 @@ public partial class Game : MonoBehaviour {
 							// Cost is greater than Coins here, so this is the shortfall, e.g. cost
 							// 50 with 35 coins gives 15.
 							int coinsNeeded = Mathf.Abs(Coins - Levels[i].Cost);
-							string rapGodPart = Levels[SelectedLevel].groupID == 3 ? string.Format(" - {0}", Levels[SelectedLevel].LevelDisplayName) : string.Empty;
+							string rapGodPart = Levels[i].groupID == 3 ? string.Format(" - {0}", Levels[i].LevelDisplayName) : string.Empty;
 							if (FULLGAMEUNLOCKED || ADS_DISABLED) {
 								ShowConfirmationDialog("You need " + coinsNeeded + " more coins to unlock " + SongLibrary.Instance.GetSongName(Levels[i].SongID) + rapGodPart + ". Watch a short video now to earn 10 coins!\n\n(You can disable these video ads in options.)", "ShowChartboostVideoAdWithPopup", gameObject, 1, UIButtonMessage.ArgumentType.Integer, true);
 								HasSeenAfterPurchaseVideoExplanation = true;
@@ -528,8 +528,7 @@ public partial class Game : MonoBehaviour {
 		} else if (groupID == 2) {
 			content = GetWarName(2) + " - For Elite Warriors Only!\n\nPlay the full songs non-stop!  Every lyric of every rap!  Get 3 full length battles for every song including one impossible suicide battle.\nSaddle up and see how far you can ride before you take a blood bath!";
 
-			// This unlock hint for group 2 is hidden by the round 2 IAP flag, not a round 3 one.
-			if (!HasRound2IAP && !bool.Parse(PlayerPrefs.GetString("Round 3 Owned", "false"))) {
+			if (!HasRound3IAP && !bool.Parse(PlayerPrefs.GetString("Round 3 Owned", "false"))) {
 				content += string.Format("\n\nWin all {0} and {1} battles to unlock {2}.",GetWarName(0),GetWarName(1),GetWarName(2));
 			}
 

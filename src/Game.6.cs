@@ -610,6 +610,7 @@ public partial class Game : MonoBehaviour {
 					LoadedScriptsDictionary.Add("LevelsLibrary-endOfFile", false);
 					LoadedScriptsDictionary.Add("LevelsLibrary-path", string.Empty);
 					LoadedScriptsDictionary.Add("LevelsLibrary-version", -1);
+					query.Dispose();
 					yield break;
 				}
 				query.Dispose();

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 
 public partial class Game : MonoBehaviour {
     #region IENUMERATORS
@@ -47,8 +48,9 @@ public partial class Game : MonoBehaviour {
                         bool haveFiles = File.Exists(Path.Combine(Application.persistentDataPath, lvl.floor.Replace(" ", string.Empty) + extension));
                         if (!haveFiles) {
                             // Without the full game, only floors in the selected level's group are
-                            // fetched. With it, every missing floor is fetched.
-                            if (FULLGAMEUNLOCKED || lvl.groupID == Levels[SelectedLevel].groupID) {
+                            // fetched. With it, every missing floor is fetched. Those BundleManager
+                            // already accepts are skipped here as below.
+                            if ((FULLGAMEUNLOCKED || lvl.groupID == Levels[SelectedLevel].groupID) && !BundleManager.Instance.BundleOK(lvl.floor.Replace(" ", string.Empty), extension)) {
                                 totalFileCount += 1;
                             }
                         }
@@ -65,8 +67,7 @@ public partial class Game : MonoBehaviour {
                         if (!haveFiles) {
                             if (FULLGAMEUNLOCKED || lvl.groupID == Levels[SelectedLevel].groupID) {
                                 // A file that is missing from disk but that BundleManager already
-                                // accepts is not downloaded again. It was still counted in the
-                                // total, though.
+                                // accepts is not downloaded again, nor counted in the total.
                                 if (!BundleManager.Instance.BundleOK(lvl.floor.Replace(" ", string.Empty), extension)) {
                                     StartCoroutine(DownloadManager.Instance.DownloadFile(url, lvl.floor.Replace(" ", string.Empty) + extension, success => {
                                         if (!success) {
@@ -645,9 +646,9 @@ public partial class Game : MonoBehaviour {
         get {
             string hasTweetReward = PlayerPrefs.GetString("HasTweetReward", "null");
 
-            // Only the day-of-year number is stored and compared, so the reward counts as claimed
-            // for the rest of that calendar day.
-            if (DateTime.Now.DayOfYear.ToString() == hasTweetReward) {
+            // Only the date is stored and compared, so the reward counts as claimed for the rest of
+            // that calendar day.
+            if (DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) == hasTweetReward) {
                 return true;
             }
             return false;
@@ -656,7 +657,7 @@ public partial class Game : MonoBehaviour {
         set {
             // Assigning false leaves the stored day as it is.
             if (value == true) {
-                PlayerPrefs.SetString("HasTweetReward", DateTime.Now.DayOfYear.ToString());
+                PlayerPrefs.SetString("HasTweetReward", DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             }
         }
     }
@@ -665,7 +666,7 @@ public partial class Game : MonoBehaviour {
         get {
             string hasInstaReward = PlayerPrefs.GetString("HasInstagramReward", "null");
 
-            if (DateTime.Now.DayOfYear.ToString() == hasInstaReward) {
+            if (DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) == hasInstaReward) {
                 return true;
             }
             return false;
@@ -673,7 +674,7 @@ public partial class Game : MonoBehaviour {
 
         set {
             if (value == true) {
-                PlayerPrefs.SetString("HasInstagramReward", DateTime.Now.DayOfYear.ToString());
+                PlayerPrefs.SetString("HasInstagramReward", DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             }
         }
     }
@@ -696,7 +697,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            PlayerPrefs.SetInt("Selected Character", Mathf.Clamp(value, 0, CharacterLibrary.CharacterList.Count));
+            PlayerPrefs.SetInt("Selected Character", Mathf.Clamp(value, 0, CharacterLibrary.CharacterList.Count - 1));
             CharacterLibrary.RefreshSelectionObjects();
         }
     }

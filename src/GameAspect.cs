@@ -57,8 +57,9 @@ public class GameAspect : MonoBehaviour
 			}
 			else if (aspect >= 1.5f)
 			{
-				// The middle bucket leaves resizeObjects at whatever scale they already have.
 				currentRatio = Ratio.treeByTwo;
+				for (int i = 0, imax = resizeObjects.Length; i < imax; i++)
+					resizeObjects[i].localScale = Vector3.one;
 			}
 			else
 			{

@@ -310,11 +310,11 @@ public class RewardTests
         run.Boot();
         run.Do("send TwitterController LogInToTwitter", "wait 1", "send Dialog OK OnClick", "wait 1");
         // A reward already taken today is not paid again.
-        PlayerPrefs.SetString("HasTweetReward", DateTime.Now.DayOfYear.ToString());
+        PlayerPrefs.SetString("HasTweetReward", DateTime.Today.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture));
         run.Do("send Game TweetMedalEarned", "wait 2");
         Assert.Equal(0, Game.Coins);
         // A reward taken on another day does not count for today.
-        PlayerPrefs.SetString("HasTweetReward", DateTime.Now.AddDays(-1).DayOfYear.ToString());
+        PlayerPrefs.SetString("HasTweetReward", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture));
         run.Do("send Game TweetMedalEarned", "wait 2");
         Assert.Equal(2, Game.Coins);
     }
