@@ -21,6 +21,11 @@ public class BulletController : MonoBehaviour {
 		Game.gamePauseChanged += HandlegamePauseChanged;
 	}
 
+	void OnDestroy()
+	{
+		Game.gamePauseChanged -= HandlegamePauseChanged;
+	}
+
 	Vector3 prePauseVelocity = Vector3.zero;
 
 	/// <summary>
@@ -165,7 +170,7 @@ public class BulletController : MonoBehaviour {
                 EnemyBulletHitPlayer( gameObject );
             }
 			
-        }else if(gameObject.tag == "EnemyBullet" && other.gameObject.tag == "Shield" || other.gameObject.tag == "Laser")
+        }else if(gameObject.tag == "EnemyBullet" && (other.gameObject.tag == "Shield" || other.gameObject.tag == "Laser"))
 		{
 			bulletStarted = false;
 			EnemyController.Instance.ReturnBulletToPool(gameObject);

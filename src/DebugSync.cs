@@ -13,6 +13,11 @@ public class DebugSync : MonoBehaviour
         label.text = string.Empty;
     }
 
+    void OnDestroy()
+    {
+        SongEventController.SyncDebug -= HandleSyncDebug;
+    }
+
     void HandleSyncDebug(float arg1, float arg2)
     {
         // Shows the first value, the second value and their difference, for example "1.5 synced at

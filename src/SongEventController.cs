@@ -91,8 +91,12 @@ public class SongEventController : MonoBehaviour
 
     void Start()
     {
-        // This subscribes every time Start runs, and the subscription is never removed.
         Game.gamePauseChanged += HandlegamePauseChanged;
+    }
+
+    void OnDestroy()
+    {
+        Game.gamePauseChanged -= HandlegamePauseChanged;
     }
 
     /// <summary>
@@ -299,15 +303,19 @@ public class SongEventController : MonoBehaviour
         else if (t == SongEvent.EventType.Icon)
         {
             SetIconImage(val);
+            if (!gameObject.activeSelf)
+            {
+                return;
+            }
             iconTexture.gameObject.SetActive(true);
             lyricLabel.gameObject.SetActive(false);
         }
         else
         {
-            // This covers types that are neither Lyric nor Icon. The method still goes on to place
-            // and move the object after returning it to the pool, and the tweens started below
-            // will run on the inactive object.
+            // This covers types that are neither Lyric nor Icon: the event goes back to the pool
+            // unplaced and unmoved.
             ReturnToPool();
+            return;
         }
 
         // Snap to the first point before the move chain starts, because each segment is tweened
@@ -462,9 +470,8 @@ public class SongEventController : MonoBehaviour
         pathIndex++;
 
         // The point at pathIndex is still the target of this move. Once the index reaches the
-        // second-to-last point, the move that ends the chain calls HitTheFloor instead of carrying
-        // on. On a two-point path this is true on the first call, and the final point is never
-        // used as a target.
+        // last point, the move to it ends the chain and calls HitTheFloor instead of carrying on.
+        // On a two-point path this is true on the first call.
         if (pathIndex >= pathPoints.Length - 1)
         {
             _BGANIMATIONDEBUGGER.Instance.SetExtraText("Hit syncline at: " + GamePlay.MusicPlayer.time.ToString("n4")  + "\nExpected SyncTime:" + expectedNeedleTime.ToString("n4"));
@@ -486,7 +493,7 @@ public class SongEventController : MonoBehaviour
             {
                 // lastFlickerOnTime begins at 0, so the first check compares against the whole run
                 // time of the game and passes at once.
-                if (Time.time - lastFlickerOnTime > flickerOnTime)
+                if (Time.time - lastFlickerOnTime > flickerOffTime)
                 {
 
                     if (currentType == SongEvent.EventType.Icon)
@@ -507,7 +514,7 @@ public class SongEventController : MonoBehaviour
                 //off
             else if (lastFlickerOnTime == 0)
             {
-                if (Time.time - lastFlickerOffTime > flickerOffTime)
+                if (Time.time - lastFlickerOffTime > flickerOnTime)
                 {
                     if (currentType == SongEvent.EventType.Icon)
                     {
@@ -542,8 +549,9 @@ public class SongEventController : MonoBehaviour
         // axis only, so the moves up to that point add up to eventVerticalDropTime. For example, a
         // drop time of 2 and points at y 10, 6 and 0 (with a final point after them) give 1.2 for
         // the first segment and 0.8 for the second. The last segment is timed on the same scale,
-        // so it runs past the drop time.
-        float overallDistance = Vector3.Distance(new Vector3(0, pathPoints[0].y, 0), new Vector3(0, pathPoints[pathPoints.Length - 2].y, 0));
+        // so it runs past the drop time. A two-point path is measured to its last point, so its one
+        // move takes the drop time.
+        float overallDistance = Vector3.Distance(new Vector3(0, pathPoints[0].y, 0), new Vector3(0, pathPoints[Math.Max(pathPoints.Length - 2, 1)].y, 0));
 
         // Needs pathIndex of at least 1, which MoveToNextPosition ensures by incrementing before
         // it calls this. If every measured point has the same y, the overall distance is zero and
@@ -559,8 +567,8 @@ public class SongEventController : MonoBehaviour
     {
         AtlasReader.Icon _iconData = gameplay.GetIconData(_iconName);
         Texture _iconAtlas = gameplay.GetIconAtlas();
-        // If the icon data or the atlas is missing, the event goes back to the pool. StartEvent
-        // still activates the icon object and moves it afterwards.
+        // If the icon data or the atlas is missing, the event goes back to the pool, and StartEvent
+        // stops there.
         if (_iconData == null || _iconAtlas == null)
         {
             Debug.LogError("Problem assigning icon image to song event. Icon Name: " + _iconName + "   MusicTime: " + GamePlay.MusicPlayer.time + "     Data: " + _iconData + " Atlas Image: " + _iconAtlas);

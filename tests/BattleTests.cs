@@ -148,6 +148,17 @@ public class BattleTests
     }
 
     [Fact]
+    public void LyricsOnATwoPointDropPathFallInTheDropTimeAndAreCaught()
+    {
+        using var run = Battle("battle-two-point-path");
+        var paths = Game.Levels[0].DropPaths;
+        for (int i = 0; i < paths.Count; i++) paths[i] = new[] { paths[i][0], paths[i][paths[i].Length - 1] };
+        Music(9.2f);
+        Assert.Equal(3, GamePlay.CurrentScore);
+        Assert.Equal(6, GamePlay.lives);
+    }
+
+    [Fact]
     public void TheSniperSpawnsOnTimeAndItsBulletReachesTheCharacter()
     {
         using var run = Battle("battle-enemy", level: 1);
@@ -328,6 +339,22 @@ public class BattleTests
         run.Do("wait 3");
         Assert.False(Game.Paused);
         Assert.True(GamePlay.MusicPlayer.isPlaying);
+    }
+
+    [Fact]
+    public void PausingAfterThePooledEventsAndBulletsAreDestroyedCallsNoneOfThem()
+    {
+        using var run = Battle("battle-pause-destroyed");
+        Music(6f);
+        run.Do("touch 400 300", "touch 402 302", "wait 0.6");
+        // As a scene unload does: the pooled song events and bullets go, the game stays.
+        foreach (SongEventController ec in Field<SongEventController[]>(GamePlay.Instance, "eventPool")) UnityEngine.Object.Destroy(ec.gameObject);
+        foreach (GameObject b in Field<System.Collections.Generic.List<GameObject>>(EnemyController.Instance, "bulletPool")) UnityEngine.Object.Destroy(b);
+        run.Do("wait 0.1");
+        string log = run.Do("send Game Pause");
+        Assert.DoesNotContain("Exception", log);
+        Assert.True(Game.Paused);
+        Assert.All(Field<Action<bool>>(typeof(Game), "gamePauseChanged").GetInvocationList(), h => Assert.False(h.Target is UnityEngine.Object o && !o));
     }
 
     [Fact]
