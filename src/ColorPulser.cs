@@ -35,10 +35,14 @@ public class ColorPulser : MonoBehaviour
     public void StopPulse()
     {
         transform.DOKill();
-        // The colour is restored to the pulse's starting colour, but since canTween is false,
-        // LateUpdate no longer writes it to the texture.
+        // The colour is restored to the pulse's starting colour and written here, since with
+        // canTween false LateUpdate no longer writes it to the texture.
         currentColor = stopColor;
         canTween = false;
+        if (tex != null)
+        {
+            tex.color = currentColor;
+        }
     }
 
     void ReversePulse()

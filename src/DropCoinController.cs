@@ -50,6 +50,7 @@ public class DropCoinController : MonoBehaviour
 
     void OnDestroy()
     {
+        transform.DOKill();
         SceneController.SceneChanged -= HandleSceneChanged;
     }
 

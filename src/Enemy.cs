@@ -47,6 +47,7 @@ public class Enemy : MonoBehaviour {
 	private Vector3 lastVirtualWaypoint = Vector3.zero;
 	private Vector3 spawnLocation = Vector3.zero;
 	private bool droppingNuke;
+	private bool activationRaised;
 	private float lastMoveTime;
 	
 	private void OnEnable(){
@@ -96,8 +97,10 @@ public class Enemy : MonoBehaviour {
 	private void UpdateArmor(){
 		if(myArmor != null){
 			if(health > 1){
-				// Called on every armour refresh while health is above 1, including at spawn.
-				EnemyController.Instance.HitAt(this.transform.position, 3.0f);
+				// Shown on an armour refresh after a hit, not at spawn.
+				if(health < maxHealth){
+					EnemyController.Instance.HitAt(this.transform.position, 3.0f);
+				}
 				myArmor.SetActive(true);
 				if(myArmorSprite != null){
 					Color newColor = myArmorSprite.color;
@@ -127,6 +130,7 @@ public class Enemy : MonoBehaviour {
 		this.collider.enabled = false;
 		lastMoveTime = 0f;
 		droppingNuke = false;
+		activationRaised = false;
 		
 		enemyType = typeData.enemyType;
 		allowMovement = typeData.allowMovement;
@@ -159,7 +163,7 @@ public class Enemy : MonoBehaviour {
 		
 		// Clears tweens left from a previous use of this pooled object before new movement starts.
 		transform.DOKill();
-		if(enemyType != EnemyType.NUKE){
+		if(enemyType != EnemyType.NUKE && enemyType != EnemyType.NUKEFAST){
 			// Nukes get no patrol here; their movement starts from Drop once active.
 			if(allowMovement || enemyType == EnemyType.BUZZSAW){
 				TryMovement();
@@ -194,9 +198,10 @@ public class Enemy : MonoBehaviour {
 			case State.Inactive:
 				
 				// The 0.75s lead before activation gives DidActivate listeners a warning window;
-				// this fires every frame until the switch to Active at 0.5s. A zero startEnemyTime
+				// this fires once, 0.25s before the switch to Active at 0.5s. A zero startEnemyTime
 				// skips both waits and activates on the first initialized frame.
-				if(startEnemyTime == 0 || Time.time - startEnemyTime > activateTime-0.75f){
+				if(!activationRaised && (startEnemyTime == 0 || Time.time - startEnemyTime > activateTime-0.75f)){
+					activationRaised = true;
 					if(DidActivate != null){
 						DidActivate((gameObject), (enemyType == EnemyType.NUKE || enemyType == EnemyType.NUKEFAST) ? 0.5f : 0f);
 					}

@@ -21,12 +21,14 @@ public class SmokeTrailController : MonoBehaviour {
 
 		if(target != null && target.gameObject.activeSelf)
 		{
-			// Emission is zeroed before jumping to a new target, then turned back on below in the
-			// same step.
+			// Emission is zeroed for the step that jumps to a new target, and turned back on in
+			// the next.
 			if(target != lastTarget)
 			{
 				myPS.emissionRate = 0;
 				transform.position = target.position;
+				lastTarget = target;
+				return;
 			}
 
 			myPS.emissionRate = 250;
@@ -36,6 +38,7 @@ public class SmokeTrailController : MonoBehaviour {
 		else
 		{
 			myPS.emissionRate = 0;
+			lastTarget = null;
 			// With no active target the emitter parks at the main camera's viewport centre, at
 			// zero distance from the camera.
 			transform.position = Camera.main.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, 0));
