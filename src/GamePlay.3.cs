@@ -797,8 +797,8 @@ public partial class GamePlay : MonoBehaviour
 
         tryRunning = false;
         urTime = 0;
-        // Clears the reward timer state before scoring.
-        StopCoroutine(TryGiveUR());
+        // Clears the reward timer state and stops the running counter before scoring.
+        StopCoroutine("TryGiveUR");
         
         Resources.UnloadUnusedAssets();
 		System.GC.Collect();
@@ -903,9 +903,8 @@ public partial class GamePlay : MonoBehaviour
 			float endPointY = newPathPoints[newPathPoints.Count - 1].y;
 			// Shift every point by the gap between the path end and the floor hit, so the end
 			// lands on the floor. For example, an end at y -4 and a hit at y -3 give diff 1, and
-			// the end moves to -3. Absolute values are used, so this holds when both are on the
-			// same side of zero.
-			float diff = Mathf.Abs(endPointY) - Mathf.Abs(ray.point.y);
+			// the end moves to -3.
+			float diff = ray.point.y - endPointY;
 			for (int i = 0; i < newPathPoints.Count; i++)
 			{
 				newPathPoints[i] = new Vector3(newPathPoints[i].x, newPathPoints[i].y + diff, 0);

@@ -170,7 +170,7 @@ public partial class GamePlay : MonoBehaviour
         if (!tryRunning)
         {
             tryRunning = true;
-            StartCoroutine(TryGiveUR());
+            StartCoroutine("TryGiveUR");
         }
 
     }
@@ -261,7 +261,9 @@ public partial class GamePlay : MonoBehaviour
 
         }
 
-
+        // Every break above ends this counter, so the next StartDroppingSongEvents call can start a
+        // fresh one.
+        tryRunning = false;
     }
 
 

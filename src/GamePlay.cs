@@ -437,7 +437,7 @@ public partial class GamePlay: MonoBehaviour
 	{
 		if(MusicPlayer.isPlaying)
 		{
-			if(MusicPlayer.time % 2 == 0)
+			if(Time.frameCount % 2 == 0)
 				UpdateProgressBar();
 		}
 

@@ -302,6 +302,9 @@ public class BattleTests
     public void TheHudShowsBattleSongScoreBulletsAndProgress()
     {
         using var run = Battle("battle-hud");
+        // The bar follows the song before the first lyric lands (3 s of the 40 s song).
+        Music(2.5f);
+        Assert.Equal(0.06f, GameObject.Find("/Screens/Gameplay/Progress").GetComponent<UISlider>().value, 3);
         Music(5.5f);
         string screen = run.Do("screen");
         Assert.Contains("BattleLabel: Rap Baby - BATTLE 1", screen);
@@ -357,6 +360,18 @@ public class BattleTests
         Assert.Equal(0, GamePlay.startAtCheckpoint);
         Assert.Equal(1, GamePlay.CurrentScore);
         Assert.Contains("introTextLabel: RESUMING FROM CHECKPOINT 1", run.Do("screen"));
+    }
+
+    [Fact]
+    public void TheRewardCounterStoppedNearTheEndStartsAgainAfterACheckpointRestart()
+    {
+        using var run = Battle("battle-ur-counter");
+        Music(1f);
+        // An end time of 20 s puts the first 15 s count inside the last 15 s of the battle: no reward is drawn.
+        Field<System.Collections.IList>(GamePlay.Instance, "ActionEventList").Add(new ActionEvent("20", 39f, ActionEvent.EventType.EndTime));
+        Music(17f);
+        Assert.Contains("Game is about to end", run.Log.ToString());
+        Assert.Contains("TryGiveUR", run.Do("send Game RestartFromCheckpoint 0", "wait 3"));
     }
 
     [Fact]
