@@ -207,10 +207,12 @@ public partial class GamePlay : MonoBehaviour {
 	
 	void LoadSpriteAtlas()
 	{
-		// iconList must already be non-null here, since Clear is called before the reset to null;
-		// an empty list is fine.
-		iconList.Clear ();
+		// iconList is null after a load that never finished; the old atlas image is kept aside so
+		// the new load's handler can destroy it.
+		if(iconList != null)
+			iconList.Clear ();
 		iconList = null;
+		Texture2D oldAtlasImage = atlasImage;
 		atlasImage = null;
 		string levelAtlasFilename = Game.Levels[Game.SelectedLevel].AtlasFilename;
 		
@@ -221,8 +223,8 @@ public partial class GamePlay : MonoBehaviour {
 			// overwrites iconList and atlasImage.
 			AtlasReader.AtlasLoaded -= atlasLoaded;
 			iconList = _iconList;
-			if(atlasImage != null)
-				Destroy(atlasImage);
+			if(oldAtlasImage != null && oldAtlasImage != _atlasImage)
+				Destroy(oldAtlasImage);
 			atlasImage = _atlasImage;
 		};
 		
@@ -658,6 +660,9 @@ public partial class GamePlay : MonoBehaviour {
 		
 		if(completionHandler != null)
 			completionHandler(path,tex,bytes);
+		
+		// The handlers use the bytes, so the texture is released once they return.
+		Destroy(tex);
 	}
 	
 	
@@ -675,6 +680,9 @@ public partial class GamePlay : MonoBehaviour {
 			
 			medalEarnedSkipButton.SetActive(false);
 			medalEarnedTweetButton.SetActive(false);
+			// The Instagram button is hidden with the others and shown again, as it was, after the
+			// screenshot.
+			bool instaButtonShown = medalEarnedInstaButton.activeSelf;
 			medalEarnedInstaButton.SetActive(false);
 			
 			Game.Instance.CloseShareDialog(); 
@@ -711,8 +719,7 @@ public partial class GamePlay : MonoBehaviour {
 						Game.Coins += 2;
 					}
 					
-					// Both handlers are removed on success. On failure only the failure handler
-					// removes itself, so the success handler stays subscribed.
+					// Both handlers are removed on success and on failure.
 					TwitterManager.requestDidFinishEvent -= didFinish;
 					TwitterManager.requestDidFailEvent -= didFail;
 					
@@ -722,6 +729,7 @@ public partial class GamePlay : MonoBehaviour {
 					Game.Instance.ShowSimpleDialog("\nTweet Completed!",-100,true,true);
 				};
 				didFail = (error) => {
+					TwitterManager.requestDidFinishEvent -= didFinish;
 					TwitterManager.requestDidFailEvent -= didFail;
 					
 					Debug.Log("Twitter request failed: " + error);
@@ -747,11 +755,14 @@ public partial class GamePlay : MonoBehaviour {
 			
 			medalEarnedSkipButton.SetActive(true);
 			medalEarnedTweetButton.SetActive(true);
+			medalEarnedInstaButton.SetActive(instaButtonShown);
 		}
 		else{
 			Action<string> loginSuccess = null;
+			Action<string> loginFailed = null;
 			loginSuccess = (username) => {
 				TwitterManager.loginSucceededEvent -= loginSuccess;
+				TwitterManager.loginFailedEvent -= loginFailed;
 				Debug.Log("LOGGED IN TO TWITTER AS : " + username);
 				
 				// After a successful login the share restarts, and this time it takes the
@@ -759,7 +770,15 @@ public partial class GamePlay : MonoBehaviour {
 				TweetMedalEarned();
 			};
 			
+			// A failed or cancelled login removes both handlers, so a later share starts only one
+			// tweet.
+			loginFailed = (error) => {
+				TwitterManager.loginSucceededEvent -= loginSuccess;
+				TwitterManager.loginFailedEvent -= loginFailed;
+			};
+			
 			TwitterManager.loginSucceededEvent += loginSuccess;
+			TwitterManager.loginFailedEvent += loginFailed;
 			
 			TwitterAndroid.showLoginDialog();
 		}

@@ -56,9 +56,12 @@ public class BattleTests
         Assert.Equal(53, GamePlay.CurrentScore);
         Assert.True(Game.DidBeatLevel(0));
 
+        Texture atlas = GamePlay.Instance.GetIconAtlas();
         run.Do("send Game StartNextLevel");
         Music(0.5f);
         Assert.Equal(1, Game.SelectedLevel);
+        // Battle 1's atlas image is released once battle 2's has loaded.
+        Assert.True(atlas == null && GamePlay.Instance.GetIconAtlas() != null);
         Assert.Contains("BattleLabel: Rap Baby - BATTLE 2", run.Do("screen"));
         // Battle 2's sniper comes from the pool that battle 1's buzzsaws went back to, and is still shot dead.
         Music(4.4f);

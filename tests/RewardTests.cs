@@ -304,6 +304,27 @@ public class RewardTests
     }
 
     [Fact]
+    public void AFailedLoginOrTweetLeavesOneTweetForTheNextShare()
+    {
+        using var run = Run("tweet-retry");
+        run.Boot();
+        try
+        {
+            // Two logins fail offline; the share after them, online, posts once.
+            Player.Offline = true;
+            run.Do("send Game TweetMedalEarned", "wait 1", "send Game TweetMedalEarned", "wait 1");
+            Player.Offline = false;
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(run.Do("send Game TweetMedalEarned", "wait 3"), "Twitter: status posted"));
+            // Signed in, a post fails offline; the next one completes once.
+            Player.Offline = true;
+            run.Do("send Game TweetMedalEarned", "wait 2");
+            Player.Offline = false;
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(run.Do("send Game TweetMedalEarned", "wait 2"), "Twitter request finished"));
+        }
+        finally { Player.Offline = false; }
+    }
+
+    [Fact]
     public void TheTweetRewardIsPaidOncePerDay()
     {
         using var run = Run("tweet-daily");

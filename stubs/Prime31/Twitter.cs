@@ -22,7 +22,7 @@ namespace Prime31
             Debug.Log("Twitter: login dialog shown");
             Later.Run(0.5f, () =>
             {
-                if (Player.Offline) { Debug.Log("Twitter: login failed: " + OfflineError); return; }
+                if (Player.Offline) { Debug.Log("Twitter: login failed: " + OfflineError); TwitterManager.LoginFailed(OfflineError); return; }
                 Directory.CreateDirectory(Player.PersistentDataPath);
                 File.WriteAllText(SessionPath, LocalUserName);
                 Debug.Log("Twitter: logged in as " + LocalUserName);
@@ -51,10 +51,12 @@ namespace Prime31
     public static class TwitterManager
     {
         public static event Action<string> loginSucceededEvent;
+        public static event Action<string> loginFailedEvent;
         public static event Action<object> requestDidFinishEvent;
         public static event Action<string> requestDidFailEvent;
 
         internal static void LoginSucceeded(string userName) => loginSucceededEvent?.Invoke(userName);
+        internal static void LoginFailed(string error) => loginFailedEvent?.Invoke(error);
         internal static void RequestDidFinish(object response) => requestDidFinishEvent?.Invoke(response);
         internal static void RequestDidFail(string error) => requestDidFailEvent?.Invoke(error);
     }
