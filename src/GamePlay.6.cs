@@ -499,7 +499,7 @@ public partial class GamePlay : MonoBehaviour
 						// Otherwise the coroutine ends with no popup.
 						yield break;
 					}				
-					unlockedSongPopup_Label.text = Game.GetWarName(1) + "\n[ffff00]Ready To Play![-]";
+					unlockedSongPopup_Label.text = Game.GetWarName(roundUnlocked) + "\n[ffff00]Ready To Play![-]";
 					unlockSongPopup_Image.mainTexture = null;
 					Resources.UnloadUnusedAssets();
 					unlockSongPopup_Image.mainTexture = Resources.Load("LevelPanels/" + Game.Levels.FirstOrDefault(s => s.groupID == curGroupID + 1).CenterfoldImageName, typeof(Texture)) as Texture;
