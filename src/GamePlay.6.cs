@@ -250,8 +250,12 @@ public partial class GamePlay : MonoBehaviour
 			{
 				CharacterLoader.GetLoadedCharacter(delegate(object result)
 				                                   {
-					CharacterAnimationData temp = (CharacterAnimationData)result;
-					medalEarnedCharacterSprite.frames = new Sprite[]{temp.medalScreenFrame};
+					// A string result is the loader's error message and leaves the frame as it is.
+					if (result.GetType() == typeof(CharacterAnimationData))
+					{
+						CharacterAnimationData temp = (CharacterAnimationData)result;
+						medalEarnedCharacterSprite.frames = new Sprite[]{temp.medalScreenFrame};
+					}
 				}
 				                                   );
 			}
