@@ -482,20 +482,20 @@ public partial class Game : MonoBehaviour
 	#region Others
 
 	/// <summary>
-	/// Counts consecutive days with a visit to Level Select, stored as day of year like
-	/// LastDayAskToRate. The first visit of a day arms the daily-win reward that ShowLevelEndPanel
-	/// pays on the next win; a missed day starts the count again.
+	/// Counts consecutive days with a visit to Level Select, stored as a day number (days since
+	/// the calendar's first day), so the same date a year later is another day. The first visit
+	/// of a day arms the daily-win reward that ShowLevelEndPanel pays on the next win; a missed
+	/// day starts the count again.
 	/// </summary>
 	public void ConsecutiveLoginCheck(bool resumed)
 	{
-		int today = DateTime.Now.DayOfYear;
+		int today = (DateTime.Today - DateTime.MinValue).Days;
 		if(LastDayLoggedIn == today)
 		{
 			return;
 		}
 		Debug.Log("New login day (resumed: " + resumed + ")");
-		// Yesterday's day of year also handles the wrap from 31 December to 1 January.
-		if(LastDayLoggedIn == DateTime.Now.AddDays(-1).DayOfYear)
+		if(LastDayLoggedIn == today - 1)
 		{
 			ConsecutiveDaysLoggedIn++;
 		}

@@ -175,7 +175,7 @@ public class BootAndToolsTests
     {
         using var run = new GameRun("pause");
         run.Boot();
-        int yesterday = DateTime.Now.AddDays(-1).DayOfYear;
+        int yesterday = (DateTime.Today.AddDays(-1) - DateTime.MinValue).Days;
         // On Title a resume checks nothing.
         PlayerPrefs.SetInt("LastLoginDay", yesterday);
         Player.Pause(true);
@@ -186,7 +186,7 @@ public class BootAndToolsTests
         PlayerPrefs.SetInt("ConsecutiveLoginDays", 2);
         Player.Pause(true);
         Player.Pause(false);
-        Assert.Equal(DateTime.Now.DayOfYear, PlayerPrefs.GetInt("LastLoginDay"));
+        Assert.Equal((DateTime.Today - DateTime.MinValue).Days, PlayerPrefs.GetInt("LastLoginDay"));
         Assert.Equal(3, PlayerPrefs.GetInt("ConsecutiveLoginDays"));
         // Quitting schedules the come-back reminder for a day later.
         run.Do("quit");

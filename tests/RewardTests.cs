@@ -36,7 +36,7 @@ public class RewardTests
     static string Battle2(GameRun run, bool win) => Play(run, 1, () =>
     {
         // The dev tool also checks the login day; a visit today already keeps it from arming the daily-win reward.
-        Game.LastDayLoggedIn = DateTime.Now.DayOfYear;
+        Game.LastDayLoggedIn = (DateTime.Today - DateTime.MinValue).Days;
         if (win) GameDevTools.BeatGame();
     });
 
@@ -52,7 +52,7 @@ public class RewardTests
     [Fact]
     public void WinningABattleShowsTheWinPanelAndPaysTheVictoryCoins()
     {
-        using var run = Run("win", () => PlayerPrefs.SetInt("LastLoginDay", DateTime.Now.DayOfYear));
+        using var run = Run("win", () => PlayerPrefs.SetInt("LastLoginDay", (DateTime.Today - DateTime.MinValue).Days));
         run.Boot();
         string log = Win(run, 0);
         Assert.Contains("LevelEndPanelLabel: YOU WON 10 VICTORY COINS!", log);
@@ -168,7 +168,7 @@ public class RewardTests
         using var run = Run("daily-win");
         run.Boot();
         run.Do("send Game ChangeSceneByName Level Select", "wait 2");
-        Assert.Equal(DateTime.Now.DayOfYear, PlayerPrefs.GetInt("LastLoginDay"));
+        Assert.Equal((DateTime.Today - DateTime.MinValue).Days, PlayerPrefs.GetInt("LastLoginDay"));
         string log = Win(run, 0);
         Assert.Contains("Dialog Text: You just earned 5 coins for winning any battle 1 days in a row!", log);
         Assert.Equal(15, Game.Coins);
@@ -182,14 +182,14 @@ public class RewardTests
         using var run = Run("daily-count");
         run.Boot();
         // The same day again: nothing changes and no new reward.
-        Game.LastDayLoggedIn = DateTime.Now.DayOfYear;
+        Game.LastDayLoggedIn = (DateTime.Today - DateTime.MinValue).Days;
         Game.ConsecutiveDaysLoggedIn = 4;
         Game.shouldRecieveDailyWinReward = false;
         Game.Instance.ConsecutiveLoginCheck(true);
         Assert.Equal(4, Game.ConsecutiveDaysLoggedIn);
         Assert.False(Game.shouldRecieveDailyWinReward);
         // A missed day starts the count again.
-        Game.LastDayLoggedIn = DateTime.Now.AddDays(-2).DayOfYear;
+        Game.LastDayLoggedIn = (DateTime.Today.AddDays(-2) - DateTime.MinValue).Days;
         Game.Instance.ConsecutiveLoginCheck(false);
         Assert.Equal(0, Game.ConsecutiveDaysLoggedIn);
         Assert.True(Game.shouldRecieveDailyWinReward);
