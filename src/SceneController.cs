@@ -2,12 +2,10 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using System.Collections.Generic;
 using Prime31;
 using System;
 using System.Linq;
 using UnityEngine.SocialPlatforms;
-using System.Linq;
 
 
 /// <summary>
