@@ -154,13 +154,13 @@ public class GameDevTools
         int lastIndex = Game.Levels.FindLastIndex(s => s.groupID == 2);
 
         Level firstCopy = (Level)Game.Levels[lastIndex - 2].Clone();
-        firstCopy.levelID += (int)92;
+        firstCopy.levelID += 92;
 
         Level secondCopy = (Level)Game.Levels[lastIndex - 1].Clone();
-        secondCopy.levelID += (int)92;
+        secondCopy.levelID += 92;
 
         Level thirdCopy = (Level)Game.Levels[lastIndex].Clone();
-        thirdCopy.levelID += (int)92;
+        thirdCopy.levelID += 92;
 
         List<Level> copiedList = new List<Level>() {firstCopy, secondCopy, thirdCopy};
 

@@ -71,10 +71,9 @@ public class Level : System.ICloneable
 
     public void LoadPaths()
     {
-        var instance = Game.Instance as MonoBehaviour;
         // DropPaths is assigned only when the coroutine's callback runs, so it stays unset until
         // loading finishes.
-        instance.StartCoroutine(Game.Instance.DoLoadPaths(DropTypeFilename, (paths) =>
+        Game.Instance.StartCoroutine(Game.Instance.DoLoadPaths(DropTypeFilename, (paths) =>
         {
             DropPaths = paths;
         }));

@@ -168,7 +168,7 @@ public class SongLibrary : MonoBehaviour
 		if(query.error == null)
 		{
             string json = query.text;
-            Dictionary<string, object> libDict = (Dictionary<string, object>)JsonReader.Deserialize<Dictionary<string, object>>(json);
+            Dictionary<string, object> libDict = JsonReader.Deserialize<Dictionary<string, object>>(json);
 
 			// When Credits or AltCredits is missing, the matching field keeps "N/A".
 			if(libDict.ContainsKey("Credits"))
