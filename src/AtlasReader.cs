@@ -36,15 +36,15 @@ public class AtlasReader : MonoBehaviour {
 		string atlasDataName = imageName + ".png";
 		
 		// Prefers the level's own atlas image, falling back to the entry named AtlasImage.
-		var objFile = GamePlay.atlasBundleFiles.FirstOrDefault(s => s.name == imageName);		
-		if( objFile == null)
-			objFile = GamePlay.atlasBundleFiles.FirstOrDefault(s => s.name == "AtlasImage");
-		atlasImage = objFile as Texture2D;
+		var imageAsset = GamePlay.atlasBundleFiles.FirstOrDefault(s => s.name == imageName);		
+		if( imageAsset == null)
+			imageAsset = GamePlay.atlasBundleFiles.FirstOrDefault(s => s.name == "AtlasImage");
+		atlasImage = imageAsset as Texture2D;
 		
-		var objFile2 = GamePlay.atlasBundleFiles.FirstOrDefault(s => s.name == atlasDataName);
-		if( objFile2 == null)
-			objFile2 = GamePlay.atlasBundleFiles.FirstOrDefault(s => s.name == "AtlasData");
-		TextAsset textFile = objFile2 as TextAsset;
+		var dataAsset = GamePlay.atlasBundleFiles.FirstOrDefault(s => s.name == atlasDataName);
+		if( dataAsset == null)
+			dataAsset = GamePlay.atlasBundleFiles.FirstOrDefault(s => s.name == "AtlasData");
+		TextAsset textFile = dataAsset as TextAsset;
 
 		string jsonString = textFile.ToString();
 		var iconArray = JsonReader.Deserialize<Dictionary<string,object>[]>(jsonString);

@@ -110,18 +110,18 @@ public class SceneController : MonoBehaviour
 
 	public void ChangeSceneByName( string sceneName )
 	{
-		int data = 0;
+		int sceneIndex = 0;
 		for( int i = 0; i < scenes.Count; ++i )
 		{
 			// Case-insensitive substring match, so the first scene whose name contains sceneName
 			// wins; if none matches, index 0 is used.
 			if( scenes[ i ].name.ToUpper().Contains( sceneName.ToUpper() ) )
 			{
-				data = i;
+				sceneIndex = i;
 				break;
 			}
 		}
-		if( data != currentScene ) ChangeScene( data );
+		if( sceneIndex != currentScene ) ChangeScene( sceneIndex );
 	}
 
 	public void GoToStore( string purchaseID )
@@ -146,10 +146,10 @@ public class SceneController : MonoBehaviour
 		previousScene = currentScene;
 		currentScene = sceneNumber;
 
-		Dictionary<string, string> stuff = new Dictionary<string, string>();
-		stuff.Add( "From Scene", scenes[previousScene].gameObject.name );
-		stuff.Add( "To Scene", scenes[currentScene].gameObject.name );
-		Prime31.FlurryAnalytics.logEvent( "Scene Changed", stuff, false );
+		Dictionary<string, string> parameters = new Dictionary<string, string>();
+		parameters.Add( "From Scene", scenes[previousScene].gameObject.name );
+		parameters.Add( "To Scene", scenes[currentScene].gameObject.name );
+		Prime31.FlurryAnalytics.logEvent( "Scene Changed", parameters, false );
 
 		bool validToAdd = true;
 		// Skips pushing the same index twice in a row.
