@@ -195,10 +195,10 @@ public partial class Game : MonoBehaviour {
 				// Group 3 gets a header and entries only when enableRG is set. The bonus-round
 				// check below lets bonus levels show regardless of ownership.
 				if (l.groupID != 3 || enableRG) {
-					GameObject maintain = Instantiate(levelObject, levelContainer.position, Quaternion.identity) as GameObject;
-					maintain.name = l.groupID + ". GROUP HEADER";
-					maintain.transform.parent = levelContainer;
-					maintain.transform.localScale = Vector3.one;
+					GameObject groupHeader = Instantiate(levelObject, levelContainer.position, Quaternion.identity) as GameObject;
+					groupHeader.name = l.groupID + ". GROUP HEADER";
+					groupHeader.transform.parent = levelContainer;
+					groupHeader.transform.localScale = Vector3.one;
 					sectors[l.groupID] = true;
 				}
 			}
@@ -208,20 +208,20 @@ public partial class Game : MonoBehaviour {
 			// stored text, so writers must only store those two strings.
 			bool owned = bool.Parse(PlayerPrefs.GetString("Round " + (l.groupID + 1) + " Owned", "false"))  || FULLGAMEUNLOCKED == true;
 			if (l.groupID == 0 || (l.groupID == 1 && HasRound2IAP) || ((owned && (l.groupID != 3 || enableRG)) || (l.isBonusRoundLevel))) {
-				GameObject leveEntry = Instantiate(levelObject, levelContainer.position, Quaternion.identity) as GameObject;
-				leveEntry.name = i.ToString() + ". " + l.LevelName;
-				leveEntry.transform.parent = levelContainer;
-				leveEntry.transform.localScale = Vector3.one;
+				GameObject levelEntry = Instantiate(levelObject, levelContainer.position, Quaternion.identity) as GameObject;
+				levelEntry.name = i.ToString() + ". " + l.LevelName;
+				levelEntry.transform.parent = levelContainer;
+				levelEntry.transform.localScale = Vector3.one;
 			}
 		}
 
 		// BONUS ROUNDS
 		bool anyBonusLevels = Levels.Any(s => s.isBonusRoundLevel);
 		if (anyBonusLevels && !sectors[99]) {
-			GameObject maintain = Instantiate(levelObject, levelContainer.position, Quaternion.identity) as GameObject;
-			maintain.name = 99 + ". GROUP HEADER";
-			maintain.transform.parent = levelContainer;
-			maintain.transform.localScale = Vector3.one;
+			GameObject groupHeader = Instantiate(levelObject, levelContainer.position, Quaternion.identity) as GameObject;
+			groupHeader.name = 99 + ". GROUP HEADER";
+			groupHeader.transform.parent = levelContainer;
+			groupHeader.transform.localScale = Vector3.one;
 			sectors[99] = true;
 		}
 

@@ -237,8 +237,8 @@ public partial class Game : MonoBehaviour {
 		}
 
 		// Nothing is shown until at least 7 levels are beaten.
-		bool hasEarnedAllMedals = medalCount >= 7;
-		if(!hasEarnedAllMedals)
+		bool hasEarnedEnoughMedals = medalCount >= 7;
+		if(!hasEarnedEnoughMedals)
 			return;
 
 		// A new prompt needs at least 3 more beaten levels than at the last prompt: with
