@@ -174,8 +174,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool useiads = value;
-            PlayerPrefs.SetString("Use iAds", useiads.ToString());
+            PlayerPrefs.SetString("Use iAds", value.ToString());
         }
     }
 
@@ -185,8 +184,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool voicesAllowed = value;
-            PlayerPrefs.SetString("VoiceOversActivatedOnServer", voicesAllowed.ToString());
+            PlayerPrefs.SetString("VoiceOversActivatedOnServer", value.ToString());
         }
     }
 
@@ -269,8 +267,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool menumusic = value;
-            PlayerPrefs.SetString("MenuMusic", menumusic.ToString());
+            PlayerPrefs.SetString("MenuMusic", value.ToString());
         }
     }
 
@@ -280,8 +277,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool skakecheck = value;
-            PlayerPrefs.SetString("SHAKE", skakecheck.ToString());
+            PlayerPrefs.SetString("SHAKE", value.ToString());
         }
     }
 
@@ -291,8 +287,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool checkBox = value;
-            PlayerPrefs.SetString("EXPLICIT_MODE", checkBox.ToString());
+            PlayerPrefs.SetString("EXPLICIT_MODE", value.ToString());
         }
     }
 
@@ -313,8 +308,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool checkBool = value;
-            PlayerPrefs.SetString("CompletedFirstLogin", checkBool.ToString());
+            PlayerPrefs.SetString("CompletedFirstLogin", value.ToString());
         }
     }
 
@@ -355,8 +349,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            int loginDay = Convert.ToInt32(value);
-            PlayerPrefs.SetInt("LastLoginDay", loginDay);
+            PlayerPrefs.SetInt("LastLoginDay", value);
         }
     }
 
@@ -366,8 +359,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            int loginDay = Convert.ToInt32(value);
-            PlayerPrefs.SetInt("LastDayAskToRate", loginDay);
+            PlayerPrefs.SetInt("LastDayAskToRate", value);
         }
     }
 
@@ -377,8 +369,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            int loginDay = Convert.ToInt32(value);
-            PlayerPrefs.SetInt("LastAskToRateMedal", loginDay);
+            PlayerPrefs.SetInt("LastAskToRateMedal", value);
         }
     }
 
@@ -388,8 +379,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            int days = Convert.ToInt32(value);
-            PlayerPrefs.SetInt("ConsecutiveLoginDays", days);
+            PlayerPrefs.SetInt("ConsecutiveLoginDays", value);
         }
     }
 
@@ -708,8 +698,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool res = value;
-            PlayerPrefs.SetString("HasSeenFingerTip", res.ToString());
+            PlayerPrefs.SetString("HasSeenFingerTip", value.ToString());
         }
     }
 
@@ -719,8 +708,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool res = value;
-            PlayerPrefs.SetString("HasSeenShieldTutorial", res.ToString());
+            PlayerPrefs.SetString("HasSeenShieldTutorial", value.ToString());
         }
     }
 
@@ -735,8 +723,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool res = value;
-            PlayerPrefs.SetString("HasSeenUnexpectedRewardTutorial: " + GamePlay.selectedReward.ToString(), res.ToString());
+            PlayerPrefs.SetString("HasSeenUnexpectedRewardTutorial: " + GamePlay.selectedReward.ToString(), value.ToString());
         }
     }
 
@@ -746,8 +733,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool res = value;
-            PlayerPrefs.SetString("HasVoiceOver", res.ToString());
+            PlayerPrefs.SetString("HasVoiceOver", value.ToString());
         }
     }
 
@@ -898,8 +884,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool rated = value;
-            PlayerPrefs.SetString("HasRated", rated.ToString());
+            PlayerPrefs.SetString("HasRated", value.ToString());
         }
     }
 
@@ -941,8 +926,7 @@ public partial class Game : MonoBehaviour {
 
     public static int Score(int level) {
         // The level argument is an index into Levels. Only the key is built from its levelID.
-        int score = PlayerPrefs.GetInt("Level-" + Levels[level].levelID + "-Score", 0);
-        return score;
+        return PlayerPrefs.GetInt("Level-" + Levels[level].levelID + "-Score", 0);
     }
 
     public static void SetScore(int level, int score) {
@@ -955,8 +939,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool res = value;
-            PlayerPrefs.SetString("HasWatchedFirstRewardVideo", res.ToString());
+            PlayerPrefs.SetString("HasWatchedFirstRewardVideo", value.ToString());
         }
     }
 
@@ -966,8 +949,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool res = value;
-            PlayerPrefs.SetString("HasSeenAfterPurchaseVideoExplanation", res.ToString());
+            PlayerPrefs.SetString("HasSeenAfterPurchaseVideoExplanation", value.ToString());
         }
     }
 
@@ -977,8 +959,7 @@ public partial class Game : MonoBehaviour {
         }
 
         set {
-            bool res = value;
-            PlayerPrefs.SetString("CanShowVideoAd", res.ToString());
+            PlayerPrefs.SetString("CanShowVideoAd", value.ToString());
         }
     }
 

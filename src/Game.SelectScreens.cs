@@ -284,15 +284,13 @@ public partial class Game : MonoBehaviour
     /// </summary>
     public void ShowVungleSuccess()
     {
-        string srvd = "You just earned 5 coins for watching the video ad. Thanks for your support!";
-        ShowConfirmationDialog(srvd, "CloseConfirmationDialog", gameObject, null, UIButtonMessage.ArgumentType.None, false);
+        ShowConfirmationDialog("You just earned 5 coins for watching the video ad. Thanks for your support!", "CloseConfirmationDialog", gameObject, null, UIButtonMessage.ArgumentType.None, false);
         Game.Coins += 10;
     }
 
     public void ShowVungleError()
     {
-        string ERver = "There is currently not a video advertisement available.\n\nTry again later.";
-        ShowConfirmationDialog(ERver, "CloseConfirmationDialog", gameObject, null, UIButtonMessage.ArgumentType.None, false);
+        ShowConfirmationDialog("There is currently not a video advertisement available.\n\nTry again later.", "CloseConfirmationDialog", gameObject, null, UIButtonMessage.ArgumentType.None, false);
 
     }
 
