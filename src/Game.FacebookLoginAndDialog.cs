@@ -38,7 +38,7 @@ public partial class Game : MonoBehaviour
                 Coins += coins;
             }
 
-        ShowConfirmationDialog(confirmationText, "CloseConfirmationDialog", base.gameObject, null, UIButtonMessage.ArgumentType.None, false);
+        ShowConfirmationDialog(confirmationText, "CloseConfirmationDialog", gameObject, null, UIButtonMessage.ArgumentType.None, false);
     }
     
     public void FacebookLoginFailed(string errorMessage)
@@ -60,7 +60,7 @@ public partial class Game : MonoBehaviour
         CloseFBDialog();//hide loading
         
         string confirmationText = "There was a problem signing in to Facebook. Please try again.";
-        ShowConfirmationDialog(confirmationText, "CloseConfirmationDialog", base.gameObject, null, UIButtonMessage.ArgumentType.None, false);
+        ShowConfirmationDialog(confirmationText, "CloseConfirmationDialog", gameObject, null, UIButtonMessage.ArgumentType.None, false);
     }
 
     public void CloseFBDialog()

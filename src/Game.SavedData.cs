@@ -1029,7 +1029,7 @@ public partial class Game : MonoBehaviour {
 
         FacebookLoginCount++;
 
-        ShowConfirmationDialog(text, "CloseConfirmationDialog", base.gameObject, null, UIButtonMessage.ArgumentType.None, false);
+        ShowConfirmationDialog(text, "CloseConfirmationDialog", gameObject, null, UIButtonMessage.ArgumentType.None, false);
 
     }
 
@@ -1046,7 +1046,7 @@ public partial class Game : MonoBehaviour {
         // the text.
         string text = "You are now connected with Twitter, " + userName + "! Earn 2 coins daily when you Tweet.";
 
-        ShowConfirmationDialog(text, "CloseConfirmationDialog", base.gameObject, null, UIButtonMessage.ArgumentType.None, false);
+        ShowConfirmationDialog(text, "CloseConfirmationDialog", gameObject, null, UIButtonMessage.ArgumentType.None, false);
 
     }
 

@@ -18,7 +18,7 @@ public partial class Game : MonoBehaviour
     public void UpdateLevelDisplayCenterfold()
     {
         // Returns early when there are no levels, because every step below indexes Levels.
-        if (!(Levels != null) || Levels.Count == 0)
+        if (Levels == null || Levels.Count == 0)
         {
             return;
         }
