@@ -1024,7 +1024,7 @@ public partial class Game : MonoBehaviour {
         // later logins show only the plain message.
         if (FacebookLoginCount == 0) {
             text = "You just earned 10 Coins for connecting with Facebook, " + userName + "! You can see your friends on the leaderboard and see their recent plays!";
-            Game.Coins += 10;
+            Game.Coins += FACEBOOK_LOGIN_REWARD;
         }
 
         FacebookLoginCount++;
