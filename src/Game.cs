@@ -97,7 +97,7 @@ public partial class Game : MonoBehaviour
 		if(SceneController.CurrentSceneName.ToUpper().Contains("LEVEL SELECT"))
 		{
 			ShowBonusPopup();
-			// objectToCenterOn is never assigned in this file.
+			// objectToCenterOn is the selected song's entry, set by DoRefreshLevelDisplays.
 			CenterList(objectToCenterOn);
 			CheckUnlocks();
 		}
