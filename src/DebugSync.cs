@@ -18,10 +18,10 @@ public class DebugSync : MonoBehaviour
         SongEventController.SyncDebug -= HandleSyncDebug;
     }
 
-    void HandleSyncDebug(float arg1, float arg2)
+    void HandleSyncDebug(float expectedTime, float musicTime)
     {
-        // Shows the first value, the second value and their difference, for example "1.5 synced at
+        // Shows the expected time, the music time and their difference, for example "1.5 synced at
         // 1.48 (∂=0.02)".
-        label.text = arg1.ToString() + " synced at " + arg2.ToString() + " (∂=" + (arg1 - arg2).ToString() + ")";
+        label.text = expectedTime.ToString() + " synced at " + musicTime.ToString() + " (∂=" + (expectedTime - musicTime).ToString() + ")";
     }
 }

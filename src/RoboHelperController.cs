@@ -75,8 +75,8 @@ public class RoboHelperController : MonoBehaviour
 		Vector3 screenPoint = Camera.main.WorldToViewportPoint(GamePlay.characterObject.transform.position);
 		// Past 90% of the viewport width, the offset's x is forced negative so the helper moves to
 		// the character's left.
-		bool onScreen = screenPoint.x > 0.90f;
-		if (onScreen)
+		bool nearRightEdge = screenPoint.x > 0.90f;
+		if (nearRightEdge)
 		{
 			followOffset.x = -Mathf.Abs (followOffset.x);
 		}
