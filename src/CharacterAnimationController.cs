@@ -52,7 +52,7 @@ public class CharacterAnimationController : MonoBehaviour
         {
             if (result.GetType() == typeof(string))
             {
-                Debug.LogError("GetLoadedCharacter Error: " + (string)result);
+                Debug.LogError("GetLoadedCharacter Error: " + result);
             }
             else if (result.GetType() == typeof(CharacterAnimationData))
             {

@@ -106,7 +106,7 @@ public class Enemy : MonoBehaviour {
 					Color newColor = myArmorSprite.color;
 					// Alpha tracks remaining health minus 0.2, e.g. 3 of 4 health gives 0.55; at
 					// full health it is 0.8.
-					newColor.a = (float)health/(float)maxHealth - 0.2f;
+					newColor.a = (float)health/maxHealth - 0.2f;
 					myArmorSprite.color = newColor;
 				}
 			} else {
@@ -203,7 +203,7 @@ public class Enemy : MonoBehaviour {
 				if(!activationRaised && (startEnemyTime == 0 || Time.time - startEnemyTime > activateTime-0.75f)){
 					activationRaised = true;
 					if(DidActivate != null){
-						DidActivate((gameObject), (enemyType == EnemyType.NUKE || enemyType == EnemyType.NUKEFAST) ? 0.5f : 0f);
+						DidActivate(gameObject, (enemyType == EnemyType.NUKE || enemyType == EnemyType.NUKEFAST) ? 0.5f : 0f);
 					}
 				}
 				

@@ -422,8 +422,7 @@ public class SongEventController : MonoBehaviour
     {
         // Flipping the sign on each half swing makes the tween alternate direction, so the object
         // sweeps between the two extremes.
-        float tempRotateVal = -lastRotationDegrees;
-        lastRotationDegrees = tempRotateVal;
+        lastRotationDegrees = -lastRotationDegrees;
 
         Vector3 rotateDestination = Vector3.zero;
 
@@ -558,9 +557,7 @@ public class SongEventController : MonoBehaviour
         // the time divides by zero.
         float currentDistance = Vector3.Distance(new Vector3(0, pathPoints[pathIndex - 1].y, 0), new Vector3(0, pathPoints[pathIndex].y, 0));
 
-        float currentMoveTime = (currentDistance / overallDistance) * totalDropTime;
-
-        return currentMoveTime;
+        return (currentDistance / overallDistance) * totalDropTime;
     }
 
     void SetIconImage(string _iconName)
