@@ -31,7 +31,7 @@ namespace NativeToolbox
     }
 }
 
-// The plug-in's native side: the scan of the media folder (the game imports the namespace in Game.6.cs and GamePlay.6.cs).
+// The plug-in's native side: the scan of the media folder (the game imports the namespace in Game.6.cs and GamePlay.MedalsAndPause.cs).
 namespace NativeToolboxLib
 {
     public static class MediaLibrary
