@@ -24,7 +24,7 @@ public partial class GamePlay : MonoBehaviour
         // Each pooled event is parented under eventPoolParent, reset to unit scale and zero local
         // position, and left inactive until StartEventPoolObject hands it out.
         List<SongEventController> ecList = new List<SongEventController>();
-        for (int i = 0; i < LASER_EVENT; i++)
+        for (int i = 0; i < 10; i++)
         {
             GameObject currentEvent = Instantiate(eventPrefab, eventPoolParent.position, Quaternion.identity) as GameObject;
             currentEvent.name = i.ToString() + ". Lyric Event";
@@ -96,7 +96,7 @@ public partial class GamePlay : MonoBehaviour
         thisSystem.gameObject.SetActive(true);
         thisSystem.gameObject.transform.position = position;
         thisSystem.enableEmission = true;
-        thisSystem.Emit(HYPER_ACTIONS2);
+        thisSystem.Emit(20);
         // Waits one particle lifetime so the emitted burst can play out before the object is
         // hidden again.
         yield return new WaitForSeconds(thisSystem.startLifetime);
@@ -241,7 +241,7 @@ public partial class GamePlay : MonoBehaviour
                     {
                         SetUnexpectedReward();
                         if(selectedReward == UnexpectedReward.HyperBlast)
-                            hyperBlasts = 2;
+                            hyperBlasts = HYPER_BLASTS;
                     }
 
                     if (selectedReward != UnexpectedReward.None)

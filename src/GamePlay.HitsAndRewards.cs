@@ -286,7 +286,7 @@ public partial class GamePlay : MonoBehaviour {
 		// hyperBlasts 0 means a fresh grant of 2 follow-ups; -1 marks them used up, so a further
 		// call activates once without re-arming.
 		if (hyperBlasts == 0 && hyperBlasts != -1) {
-			hyperBlasts = 2;
+			hyperBlasts = HYPER_BLASTS;
 		}
 		hyperBlastObject.SetActive(true);
 		coinHeadsUp.SendMessage("ShowReward", "Hyper Zapper", SendMessageOptions.DontRequireReceiver);
@@ -313,7 +313,7 @@ public partial class GamePlay : MonoBehaviour {
 			SetupRewardButton();
 		}
 		canShootLarge = true;
-		largeBullets =  5;
+		largeBullets = MONSTER_BULLETS;
 		UpdateBulletHudGlimmer();
 		coinHeadsUp.SendMessage("ShowReward", "Berzerk Bullets", SendMessageOptions.DontRequireReceiver);
 		Debug.Log("[Unexpected Reward] Used reward: largeBullets");
@@ -327,7 +327,7 @@ public partial class GamePlay : MonoBehaviour {
 			GameObject coin = Instantiate(coinTowerPrefab, GetCoinDropPosition(), Quaternion.identity) as GameObject;
 			coin.transform.parent = eventPoolParent;
 			coin.transform.localScale = Vector3.one;
-			coin.SendMessage ("Falling", GamePlay.LASER_EVENT, SendMessageOptions.DontRequireReceiver);
+			coin.SendMessage ("Falling", 10, SendMessageOptions.DontRequireReceiver);
 			coinHeadsUp.SendMessage("ShowReward", "Coin Tower", SendMessageOptions.DontRequireReceiver);
 		} else {
 			Debug.LogError("Droppable Coin Prefab was not assigned in the inspector.", gameObject);
@@ -405,9 +405,9 @@ public partial class GamePlay : MonoBehaviour {
 		int c1 = 0;
 		int c2 = 0;
 		int rnd = 0;
-		// Tallies the no-repeat random rule over LASER_EVENT draws to show how it spreads across
+		// Tallies the no-repeat random rule over 10 draws to show how it spreads across
 		// the three outcomes.
-		for(int i = 0; i < LASER_EVENT; i ++) {
+		for(int i = 0; i < 10; i ++) {
 			do {
 				rnd = UnityEngine.Random.Range(0, 3);
 			} while (rnd == lastRnd);
@@ -470,7 +470,7 @@ public partial class GamePlay : MonoBehaviour {
 			Instance.rewardIcons[0].SetActive(true);
 			// The sound plays only on the first hyper blast offer or its first follow-up; the
 			// general sound below skips hyper blast.
-			if (hyperBlasts == 0 || hyperBlasts == 2 ) {
+			if (hyperBlasts == 0 || hyperBlasts == HYPER_BLASTS) {
 				AudioManager.Instance.PlaySound (AudioManager.Sounds.UnexpectedReward);
 			}
 			break;

@@ -433,7 +433,7 @@ public partial class GamePlay : MonoBehaviour
 		activeBreakPopup.SetActive(false);
 
 		if (TimeManager.DidUserCompleteBreak()) {
-			Game.Coins += GamePlay.LASER_EVENT;
+			Game.Coins += 10;
 			AudioManager.Instance.PlaySound(AudioManager.Sounds.Coin);
 			
 			TimeManager.BreakRewardComplete();
@@ -543,7 +543,7 @@ public partial class GamePlay : MonoBehaviour
 					gameOverPowerUpButton.gameObject.SetActive(true);
 					var msg = gameOverPowerUpButton.GetComponent<UIButtonMessage>();
 					msg.functionName = "UnlockFastBullet";
-				} else if ((!Game.HasExtraLife1 || !Game.HasExtraLife2) && Game.Coins >= LASER_EVENT) {
+				} else if ((!Game.HasExtraLife1 || !Game.HasExtraLife2) && Game.Coins >= 10) {
 					gameOverSubtextLabel.text = "Get Extra Life!";
 					gameOverPowerUpButton.gameObject.SetActive(true);
 					var msg = gameOverPowerUpButton.GetComponent<UIButtonMessage>();

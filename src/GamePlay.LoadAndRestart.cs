@@ -29,7 +29,7 @@ public partial class GamePlay : MonoBehaviour
         {
             SetUnexpectedReward();
             if (selectedReward == UnexpectedReward.HyperBlast)
-                hyperBlasts = 2;
+                hyperBlasts = HYPER_BLASTS;
         }
         if(selectedReward != UnexpectedReward.None)
             CheckRewardRules();
@@ -195,7 +195,7 @@ public partial class GamePlay : MonoBehaviour
 						newFloor.transform.localScale = Vector3.one;
 
 						UI2DSprite sp = newFloor.GetComponent<UI2DSprite>();
-						sp.depth = LASER_EVENT;
+						sp.depth = 10;
 						sp.SetDimensions((int)floorData.size.x, (int)floorData.size.y);
 						sp.sprite2D = floorData.floorSprite;
 						
