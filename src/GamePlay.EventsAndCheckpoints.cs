@@ -559,7 +559,7 @@ public partial class GamePlay : MonoBehaviour
         else
         {
             // If there is no SetTime event at all, the song plays from the start at full volume.
-            MusicPlayer.time = (0f);
+            MusicPlayer.time = 0f;
             MusicPlayer.volume = 1;
         }
     }
@@ -592,7 +592,7 @@ public partial class GamePlay : MonoBehaviour
                 }
                 else
                 {
-                    difficultyBoxList[i].color = Color.white; ;
+                    difficultyBoxList[i].color = Color.white;
                 }
             }
         }

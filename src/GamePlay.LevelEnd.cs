@@ -32,7 +32,7 @@ public partial class GamePlay : MonoBehaviour
 		
 		var allowedMisses = 1 + (Game.HasExtraLife1 ? 1 : 0) + (Game.HasExtraLife2 ? 1 : 0);
 		if (Game.HasLifeExtender) {
-			allowedMisses = (int)(allowedMisses * 2) - 1;
+			allowedMisses = allowedMisses * 2 - 1;
 		} else {
 			allowedMisses = allowedMisses - 1;
 		}
@@ -80,7 +80,7 @@ public partial class GamePlay : MonoBehaviour
 			var ab = 0;
 			
 			
-			if (Game.SelectedLevel == Game.CorrectLevelIndex(Game.SelectedLevel + 0)) {
+			if (Game.SelectedLevel == Game.CorrectLevelIndex(Game.SelectedLevel)) {
 				ab = 0;
 			} else if (Game.SelectedLevel == Game.CorrectLevelIndex(Game.SelectedLevel) + 1) {
 				ab = 1;

@@ -72,9 +72,9 @@ public partial class GamePlay : MonoBehaviour
 			// first load rebuilds everything below.
 			if (!_isReload)
 			{
-				// The character's vertical offset comes from the aspect class: ratio 0 uses the
+				// The character's vertical offset comes from the aspect class: four by three uses the
 				// iPad value, any other uses the iPhone value.
-				characterYOffset = (int)GameAspect.currentRatio == 0 ? char_iPadOffsetY : char_iPhoneOffsetY; 
+				characterYOffset = GameAspect.currentRatio == GameAspect.Ratio.fourByTree ? char_iPadOffsetY : char_iPhoneOffsetY; 
 
                 startAtCheckpoint = -1;
                 highestCheckpointReached = -1;
@@ -573,7 +573,7 @@ public partial class GamePlay : MonoBehaviour
                 // applied.
                 if (result.GetType() == typeof(string))
                 {
-                    Debug.LogError("GetLoadedCharacter Error: " + (string)result);
+                    Debug.LogError("GetLoadedCharacter Error: " + result);
                 }
 
                 if (result.GetType() == typeof(CharacterAnimationData))

@@ -30,8 +30,7 @@ public partial class GamePlay : MonoBehaviour {
 
 		public override string ToString ()
 		{
-			string val = string.Format("Checkpoint index:{0}, score:{1}, lives:{2}, bullets:{3}, shield:{4}",index,score,lives,bullets,shield);
-			return val;
+			return string.Format("Checkpoint index:{0}, score:{1}, lives:{2}, bullets:{3}, shield:{4}",index,score,lives,bullets,shield);
 		}
 	}
 	

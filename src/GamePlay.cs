@@ -692,16 +692,14 @@ public partial class GamePlay: MonoBehaviour
 					{
 						// With no ground under xPos, or no floor at all, the character keeps its x
 						// and gets a fixed local height of -250.
-						float dy = -250;
 						cachedCharacter.position = new Vector3(xPos, cachedCharacter.position.y, 0);
-						cachedCharacter.localPosition = new Vector3(cachedCharacter.localPosition.x, dy, 0);
+						cachedCharacter.localPosition = new Vector3(cachedCharacter.localPosition.x, -250, 0);
 					}
 				}
 				else
 				{
-					float dy = -250;
 					cachedCharacter.position = new Vector3(xPos, cachedCharacter.position.y, 0);
-					cachedCharacter.localPosition = new Vector3(cachedCharacter.localPosition.x, dy, 0);
+					cachedCharacter.localPosition = new Vector3(cachedCharacter.localPosition.x, -250, 0);
 				}
 			}
 		}
@@ -1040,7 +1038,7 @@ public partial class GamePlay: MonoBehaviour
 	#region Events
 	int lastPathIndex = -1;
 	int currentGroupId = -1;
-	int[] checkPointsUsed = new int[(int)100];
+	int[] checkPointsUsed = new int[100];
 	List<float> dropCoinsUsed = new List<float>();
 	#endregion
 }
