@@ -77,15 +77,15 @@ public partial class GamePlay : MonoBehaviour
 			
 			
 			
-			var ab = 0;
+			var battlePos = 0;
 			
 			
 			if (Game.SelectedLevel == Game.CorrectLevelIndex(Game.SelectedLevel)) {
-				ab = 0;
+				battlePos = 0;
 			} else if (Game.SelectedLevel == Game.CorrectLevelIndex(Game.SelectedLevel) + 1) {
-				ab = 1;
+				battlePos = 1;
 			} else if (Game.SelectedLevel == Game.CorrectLevelIndex(Game.SelectedLevel) + 2) {
-				ab = 2;
+				battlePos = 2;
 			}
 			
 			LevelEndPanelLabel.text = "YOU WON!";
@@ -96,11 +96,11 @@ public partial class GamePlay : MonoBehaviour
 			
 			
 			if (CurrentScore >= 50) {
-				Debug.Log("Setting .... Score for Levels of "+ab + " = "+PlayerPrefs.GetInt("Score for Levels of "+ab, 0));
-				PlayerPrefs.SetInt("Score for Levels of "+ab, CurrentScore);
+				Debug.Log("Setting .... Score for Levels of "+battlePos + " = "+PlayerPrefs.GetInt("Score for Levels of "+battlePos, 0));
+				PlayerPrefs.SetInt("Score for Levels of "+battlePos, CurrentScore);
 			}
 			
-			var isRound2Completed = Game.IsRoundCompleted(Game.Levels[Game.CorrectLevelIndex(Game.SelectedLevel)].groupID);
+			var isRoundCompleted = Game.IsRoundCompleted(Game.Levels[Game.CorrectLevelIndex(Game.SelectedLevel)].groupID);
 			if (PlayerPrefs.GetString("Level Coin Reward Given-"+Game.Levels[Game.SelectedLevel].levelID, "false") == "false") {
 				PlayerPrefs.SetString("Level Coin Reward Given-"+Game.Levels[Game.SelectedLevel].levelID, "true");
 				
@@ -137,18 +137,18 @@ public partial class GamePlay : MonoBehaviour
 				coinsCollected = winCoins = allCoins = 0;
 			}
 			
-			if ((Game.Levels[Game.SelectedLevel].groupID == 3 && ab == 2) || (Game.Levels[Game.SelectedLevel].groupID != 3 && ab == 1)) {
+			if ((Game.Levels[Game.SelectedLevel].groupID == 3 && battlePos == 2) || (Game.Levels[Game.SelectedLevel].groupID != 3 && battlePos == 1)) {
 				if (Game.SelectedLevel+3 < Game.Levels.Count && !Game.LevelOwned(Game.CorrectLevelIndex(Game.SelectedLevel) + 3)) {
 					showUnlockedSongPopup = true;
 				}
 			}
-			if (isRound2Completed) {
+			if (isRoundCompleted) {
 				showUnlockedSongPopup = true;
 			}
 			
 
 			if (Game.CanDoNextLevel()) {
-				if (ab == 0 && Game.SelectedLevel == 0) {
+				if (battlePos == 0 && Game.SelectedLevel == 0) {
 					gameOverSubtextLabel.text = "Now Play Battle 2 And Earn x2 Coins".ToUpper();
 				}
 				var b = gameOver_ButtonConfiguration3.transform.FindChild("Button - Next");
@@ -216,20 +216,20 @@ public partial class GamePlay : MonoBehaviour
 				Game.canPlayCoinSound = true;
 			}
 			
-			var ab = 0;
+			var battlePos = 0;
 			
 			
 			if (Game.SelectedLevel == 0 || Game.SelectedLevel % 3 == 0) {
-				ab = 0;
+				battlePos = 0;
 			} else if (Game.SelectedLevel == Game.SelectedLevel - Game.SelectedLevel % 3 + 1) {
-				ab = 1;
+				battlePos = 1;
 			} else if (Game.SelectedLevel == Game.SelectedLevel - Game.SelectedLevel % 3 + 2) {
-				ab = 2;
+				battlePos = 2;
 			}
 			
 			
 			if (CurrentScore >= 50) {
-				PlayerPrefs.SetInt("Score for Levels of "+ab, CurrentScore);
+				PlayerPrefs.SetInt("Score for Levels of "+battlePos, CurrentScore);
 			}
 			
 			IncrementFailCounter(Game.Levels[Game.SelectedLevel].levelID);
@@ -451,14 +451,14 @@ public partial class GamePlay : MonoBehaviour
 
 	void ShowEndMessage()
 	{
-		var ab = 0;
+		var battlePos = 0;
 		
 		if (Game.SelectedLevel == 0 || Game.SelectedLevel % 3 == 0) {
-			ab = 0;
+			battlePos = 0;
 		} else if (Game.SelectedLevel == Game.SelectedLevel - Game.SelectedLevel % 3 + 1) {
-			ab = 1;
+			battlePos = 1;
 		} else if (Game.SelectedLevel == Game.SelectedLevel - Game.SelectedLevel % 3 + 2) {
-			ab = 2;
+			battlePos = 2;
 		}
 		
 		var userCouldBuyIAPProducts = (!Game.HasDoubleTroubleIAP || !Game.HasSuperPowerPack || !Game.HasInvincibility) && (!Game.FULLGAMEUNLOCKED || !Game.HasRapGodIAP) ;
@@ -521,7 +521,7 @@ public partial class GamePlay : MonoBehaviour
 				if (lastIAPGameOverPromotionIndex > 3) {
 					lastIAPGameOverPromotionIndex = 0;
 				}
-			} else if (PlayerPrefs.GetInt("Score for Levels of "+ab, 0) >= 50 || ab == 2) {
+			} else if (PlayerPrefs.GetInt("Score for Levels of "+battlePos, 0) >= 50 || battlePos == 2) {
 				gameOverSubtextLabel.text = string.Empty;
 				var ts = gameOverPowerUpButton.GetComponent<TweenScale>();
 				ts.enabled = false;

@@ -611,24 +611,24 @@ public partial class GamePlay : MonoBehaviour
 		{
             var Data = new Dictionary<string, string>();
 
-            string wld = "L?";
+            string levelAbbr = "L?";
 
             // Position within the group as L1, L2 or L3. Anything further stays "L?". Rounds are
             // reported 1-based from groupID.
             if (Game.CorrectLevelIndex(Game.SelectedLevel) == Game.SelectedLevel)
             {
-                wld = "L1";
+                levelAbbr = "L1";
             }
             else if (Game.CorrectLevelIndex(Game.SelectedLevel) + 1 == Game.SelectedLevel)
             {
-                wld = "L2";
+                levelAbbr = "L2";
             }
             else if (Game.CorrectLevelIndex(Game.SelectedLevel) + 2 == Game.SelectedLevel)
             {
-                wld = "L3";
+                levelAbbr = "L3";
             }
 
-            Data.Add("Song Details", string.Format("{0} - {1} {2}", SongLibrary.Instance.GetSongName(Game.Levels[Game.SelectedLevel].SongID), "R" + (Game.Levels[Game.SelectedLevel].groupID + 1).ToString(), wld) );
+            Data.Add("Song Details", string.Format("{0} - {1} {2}", SongLibrary.Instance.GetSongName(Game.Levels[Game.SelectedLevel].SongID), "R" + (Game.Levels[Game.SelectedLevel].groupID + 1).ToString(), levelAbbr) );
             Data.Add("Checkpoint Index", startAtCheckpoint.ToString());
 
             // A per-level counter stored in PlayerPrefs under "CheckPoint" plus the level index.
@@ -649,22 +649,22 @@ public partial class GamePlay : MonoBehaviour
 		{
             var Data = new Dictionary<string, string>();
 
-            string wld = "L?";
+            string levelAbbr = "L?";
 
             if (Game.CorrectLevelIndex(Game.SelectedLevel) == Game.SelectedLevel)
             {
-                wld = "L1";
+                levelAbbr = "L1";
             }
             else if (Game.CorrectLevelIndex(Game.SelectedLevel) + 1 == Game.SelectedLevel)
             {
-                wld = "L2";
+                levelAbbr = "L2";
             }
             else if (Game.CorrectLevelIndex(Game.SelectedLevel) + 2 == Game.SelectedLevel)
             {
-                wld = "L3";
+                levelAbbr = "L3";
             }
 
-            Data.Add("Song Details", string.Format("{0} - {1} {2}", SongLibrary.Instance.GetSongName(Game.Levels[Game.SelectedLevel].SongID), "R" + (Game.Levels[Game.SelectedLevel].groupID + 1).ToString(), wld) );
+            Data.Add("Song Details", string.Format("{0} - {1} {2}", SongLibrary.Instance.GetSongName(Game.Levels[Game.SelectedLevel].SongID), "R" + (Game.Levels[Game.SelectedLevel].groupID + 1).ToString(), levelAbbr) );
             Data.Add("Round", (Game.Levels[Game.SelectedLevel].groupID + 1).ToString());
 
             Prime31.FlurryAnalytics.logEvent("Restart From Beginning", Data);

@@ -101,9 +101,9 @@ public partial class GamePlay : MonoBehaviour
 			
 			currentGroupId = groupId;
 			
-			UIButtonMessage btn2 = medalCompletedContainer.GetComponentInChildren<UIButtonMessage>();
+			UIButtonMessage continueButton = medalCompletedContainer.GetComponentInChildren<UIButtonMessage>();
 			// The continue button carries the group id as its integer parameter.
-			btn2.intParam = groupId;
+			continueButton.intParam = groupId;
 			
 			AudioManager.Instance.PlayMedalCompleteVoice(currentGroupId);
 			
@@ -253,8 +253,8 @@ public partial class GamePlay : MonoBehaviour
 					// A string result is the loader's error message and leaves the frame as it is.
 					if (result.GetType() == typeof(CharacterAnimationData))
 					{
-						CharacterAnimationData temp = (CharacterAnimationData)result;
-						medalEarnedCharacterSprite.frames = new Sprite[]{temp.medalScreenFrame};
+						CharacterAnimationData characterData = (CharacterAnimationData)result;
+						medalEarnedCharacterSprite.frames = new Sprite[]{characterData.medalScreenFrame};
 					}
 				}
 				                                   );
