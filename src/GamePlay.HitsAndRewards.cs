@@ -161,10 +161,10 @@ public partial class GamePlay : MonoBehaviour {
 			return;
 		
 		actionCounter++;
-		// canShootLarge here is a local that hides the static flag cleared below; it records
-		// whether this shot uses a large bullet before the count is decremented.
-		bool canShootLarge = largeBullets > 0;
-		int bulletSize = canShootLarge ? largeBulletsize : normalBulletSize;
+		// largeShot records whether this shot uses a large bullet before the count is decremented
+		// and the static canShootLarge flag is cleared below.
+		bool largeShot = largeBullets > 0;
+		int bulletSize = largeShot ? largeBulletsize : normalBulletSize;
 		float bulletSpeed = 0.5f;
 		if (Game.HasFastBullet) {
 			bulletSpeed = 0.7f;
@@ -173,7 +173,7 @@ public partial class GamePlay : MonoBehaviour {
 		// One bullet of ammo is spent per trigger press, however many projectiles the spread
 		// fires.
 		BulletCount--;
-		if (canShootLarge) {
+		if (largeShot) {
 			largeBullets--;
 			
 			// Clearing the static flag on the last large bullet makes UpdateBulletHudGlimmer hide
@@ -182,23 +182,23 @@ public partial class GamePlay : MonoBehaviour {
 				GamePlay.canShootLarge = false;
 			}
 		}
-		int bulletCount = 1;
+		int laneCount = 1;
 		float[] positions = null;
 		
 		// Large bullets fan out: 7 lanes with fast bullets, 5 without; x offsets are relative to
 		// the character.
-		if (canShootLarge && Game.HasFastBullet) {
-			bulletCount = 7;
+		if (largeShot && Game.HasFastBullet) {
+			laneCount = 7;
 			positions = new float[]{ -8f, -6f, -3f, 0f, 3f, 6f, 8f };
-		} else if (canShootLarge && !Game.HasFastBullet) {
-			bulletCount = 5;
+		} else if (largeShot && !Game.HasFastBullet) {
+			laneCount = 5;
 			positions = new float[]{ -6f, -3f, 0f, 3f, 6f };
 		} else {
-			bulletCount = 1;
+			laneCount = 1;
 			positions = new float[1]{ 0 };
 		}
 		
-		for (int b = 0; b < bulletCount; b++) {
+		for (int b = 0; b < laneCount; b++) {
 			// The pool may run dry; a null bullet is skipped, so a spread can fire fewer
 			// projectiles than its lane count.
 			GameObject bullet = EnemyController.Instance.GetAvailableBullet(false);
