@@ -161,10 +161,10 @@ public partial class GamePlay : MonoBehaviour {
 			return;
 		
 		actionCounter++;
-		// canShootLarge here is a local that hides the static flag cleared below; it records
-		// whether this shot uses a large bullet before the count is decremented.
-		bool canShootLarge = largeBullets > 0;
-		int bulletSize = canShootLarge ? largeBulletsize : normalBulletSize;
+		// largeShot records whether this shot uses a large bullet before the count is decremented
+		// and the static canShootLarge flag is cleared below.
+		bool largeShot = largeBullets > 0;
+		int bulletSize = largeShot ? largeBulletsize : normalBulletSize;
 		float bulletSpeed = 0.5f;
 		if (Game.HasFastBullet) {
 			bulletSpeed = 0.7f;
@@ -173,7 +173,7 @@ public partial class GamePlay : MonoBehaviour {
 		// One bullet of ammo is spent per trigger press, however many projectiles the spread
 		// fires.
 		BulletCount--;
-		if (canShootLarge) {
+		if (largeShot) {
 			largeBullets--;
 			
 			// Clearing the static flag on the last large bullet makes UpdateBulletHudGlimmer hide
@@ -182,23 +182,23 @@ public partial class GamePlay : MonoBehaviour {
 				GamePlay.canShootLarge = false;
 			}
 		}
-		int bulletCount = 1;
+		int laneCount = 1;
 		float[] positions = null;
 		
 		// Large bullets fan out: 7 lanes with fast bullets, 5 without; x offsets are relative to
 		// the character.
-		if (canShootLarge && Game.HasFastBullet) {
-			bulletCount = 7;
+		if (largeShot && Game.HasFastBullet) {
+			laneCount = 7;
 			positions = new float[]{ -8f, -6f, -3f, 0f, 3f, 6f, 8f };
-		} else if (canShootLarge && !Game.HasFastBullet) {
-			bulletCount = 5;
+		} else if (largeShot && !Game.HasFastBullet) {
+			laneCount = 5;
 			positions = new float[]{ -6f, -3f, 0f, 3f, 6f };
 		} else {
-			bulletCount = 1;
+			laneCount = 1;
 			positions = new float[1]{ 0 };
 		}
 		
-		for (int b = 0; b < bulletCount; b++) {
+		for (int b = 0; b < laneCount; b++) {
 			// The pool may run dry; a null bullet is skipped, so a spread can fire fewer
 			// projectiles than its lane count.
 			GameObject bullet = EnemyController.Instance.GetAvailableBullet(false);
@@ -286,7 +286,7 @@ public partial class GamePlay : MonoBehaviour {
 		// hyperBlasts 0 means a fresh grant of 2 follow-ups; -1 marks them used up, so a further
 		// call activates once without re-arming.
 		if (hyperBlasts == 0 && hyperBlasts != -1) {
-			hyperBlasts = 2;
+			hyperBlasts = HYPER_BLASTS;
 		}
 		hyperBlastObject.SetActive(true);
 		coinHeadsUp.SendMessage("ShowReward", "Hyper Zapper", SendMessageOptions.DontRequireReceiver);
@@ -313,7 +313,7 @@ public partial class GamePlay : MonoBehaviour {
 			SetupRewardButton();
 		}
 		canShootLarge = true;
-		largeBullets =  5;
+		largeBullets = MONSTER_BULLETS;
 		UpdateBulletHudGlimmer();
 		coinHeadsUp.SendMessage("ShowReward", "Berzerk Bullets", SendMessageOptions.DontRequireReceiver);
 		Debug.Log("[Unexpected Reward] Used reward: largeBullets");
@@ -327,7 +327,7 @@ public partial class GamePlay : MonoBehaviour {
 			GameObject coin = Instantiate(coinTowerPrefab, GetCoinDropPosition(), Quaternion.identity) as GameObject;
 			coin.transform.parent = eventPoolParent;
 			coin.transform.localScale = Vector3.one;
-			coin.SendMessage ("Falling", GamePlay.LASER_EVENT, SendMessageOptions.DontRequireReceiver);
+			coin.SendMessage ("Falling", 10, SendMessageOptions.DontRequireReceiver);
 			coinHeadsUp.SendMessage("ShowReward", "Coin Tower", SendMessageOptions.DontRequireReceiver);
 		} else {
 			Debug.LogError("Droppable Coin Prefab was not assigned in the inspector.", gameObject);
@@ -405,9 +405,9 @@ public partial class GamePlay : MonoBehaviour {
 		int c1 = 0;
 		int c2 = 0;
 		int rnd = 0;
-		// Tallies the no-repeat random rule over LASER_EVENT draws to show how it spreads across
+		// Tallies the no-repeat random rule over 10 draws to show how it spreads across
 		// the three outcomes.
-		for(int i = 0; i < LASER_EVENT; i ++) {
+		for(int i = 0; i < 10; i ++) {
 			do {
 				rnd = UnityEngine.Random.Range(0, 3);
 			} while (rnd == lastRnd);
@@ -470,7 +470,7 @@ public partial class GamePlay : MonoBehaviour {
 			Instance.rewardIcons[0].SetActive(true);
 			// The sound plays only on the first hyper blast offer or its first follow-up; the
 			// general sound below skips hyper blast.
-			if (hyperBlasts == 0 || hyperBlasts == 2 ) {
+			if (hyperBlasts == 0 || hyperBlasts == HYPER_BLASTS) {
 				AudioManager.Instance.PlaySound (AudioManager.Sounds.UnexpectedReward);
 			}
 			break;

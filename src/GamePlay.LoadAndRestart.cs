@@ -29,7 +29,7 @@ public partial class GamePlay : MonoBehaviour
         {
             SetUnexpectedReward();
             if (selectedReward == UnexpectedReward.HyperBlast)
-                hyperBlasts = 2;
+                hyperBlasts = HYPER_BLASTS;
         }
         if(selectedReward != UnexpectedReward.None)
             CheckRewardRules();
@@ -72,9 +72,9 @@ public partial class GamePlay : MonoBehaviour
 			// first load rebuilds everything below.
 			if (!_isReload)
 			{
-				// The character's vertical offset comes from the aspect class: ratio 0 uses the
+				// The character's vertical offset comes from the aspect class: four by three uses the
 				// iPad value, any other uses the iPhone value.
-				characterYOffset = (int)GameAspect.currentRatio == 0 ? char_iPadOffsetY : char_iPhoneOffsetY; 
+				characterYOffset = GameAspect.currentRatio == GameAspect.Ratio.fourByTree ? char_iPadOffsetY : char_iPhoneOffsetY; 
 
                 startAtCheckpoint = -1;
                 highestCheckpointReached = -1;
@@ -195,7 +195,7 @@ public partial class GamePlay : MonoBehaviour
 						newFloor.transform.localScale = Vector3.one;
 
 						UI2DSprite sp = newFloor.GetComponent<UI2DSprite>();
-						sp.depth = LASER_EVENT;
+						sp.depth = 10;
 						sp.SetDimensions((int)floorData.size.x, (int)floorData.size.y);
 						sp.sprite2D = floorData.floorSprite;
 						
@@ -573,7 +573,7 @@ public partial class GamePlay : MonoBehaviour
                 // applied.
                 if (result.GetType() == typeof(string))
                 {
-                    Debug.LogError("GetLoadedCharacter Error: " + (string)result);
+                    Debug.LogError("GetLoadedCharacter Error: " + result);
                 }
 
                 if (result.GetType() == typeof(CharacterAnimationData))
@@ -611,24 +611,24 @@ public partial class GamePlay : MonoBehaviour
 		{
             var Data = new Dictionary<string, string>();
 
-            string wld = "L?";
+            string levelAbbr = "L?";
 
             // Position within the group as L1, L2 or L3. Anything further stays "L?". Rounds are
             // reported 1-based from groupID.
             if (Game.CorrectLevelIndex(Game.SelectedLevel) == Game.SelectedLevel)
             {
-                wld = "L1";
+                levelAbbr = "L1";
             }
             else if (Game.CorrectLevelIndex(Game.SelectedLevel) + 1 == Game.SelectedLevel)
             {
-                wld = "L2";
+                levelAbbr = "L2";
             }
             else if (Game.CorrectLevelIndex(Game.SelectedLevel) + 2 == Game.SelectedLevel)
             {
-                wld = "L3";
+                levelAbbr = "L3";
             }
 
-            Data.Add("Song Details", string.Format("{0} - {1} {2}", SongLibrary.Instance.GetSongName(Game.Levels[Game.SelectedLevel].SongID), "R" + (Game.Levels[Game.SelectedLevel].groupID + 1).ToString(), wld) );
+            Data.Add("Song Details", string.Format("{0} - {1} {2}", SongLibrary.Instance.GetSongName(Game.Levels[Game.SelectedLevel].SongID), "R" + (Game.Levels[Game.SelectedLevel].groupID + 1).ToString(), levelAbbr) );
             Data.Add("Checkpoint Index", startAtCheckpoint.ToString());
 
             // A per-level counter stored in PlayerPrefs under "CheckPoint" plus the level index.
@@ -649,22 +649,22 @@ public partial class GamePlay : MonoBehaviour
 		{
             var Data = new Dictionary<string, string>();
 
-            string wld = "L?";
+            string levelAbbr = "L?";
 
             if (Game.CorrectLevelIndex(Game.SelectedLevel) == Game.SelectedLevel)
             {
-                wld = "L1";
+                levelAbbr = "L1";
             }
             else if (Game.CorrectLevelIndex(Game.SelectedLevel) + 1 == Game.SelectedLevel)
             {
-                wld = "L2";
+                levelAbbr = "L2";
             }
             else if (Game.CorrectLevelIndex(Game.SelectedLevel) + 2 == Game.SelectedLevel)
             {
-                wld = "L3";
+                levelAbbr = "L3";
             }
 
-            Data.Add("Song Details", string.Format("{0} - {1} {2}", SongLibrary.Instance.GetSongName(Game.Levels[Game.SelectedLevel].SongID), "R" + (Game.Levels[Game.SelectedLevel].groupID + 1).ToString(), wld) );
+            Data.Add("Song Details", string.Format("{0} - {1} {2}", SongLibrary.Instance.GetSongName(Game.Levels[Game.SelectedLevel].SongID), "R" + (Game.Levels[Game.SelectedLevel].groupID + 1).ToString(), levelAbbr) );
             Data.Add("Round", (Game.Levels[Game.SelectedLevel].groupID + 1).ToString());
 
             Prime31.FlurryAnalytics.logEvent("Restart From Beginning", Data);
